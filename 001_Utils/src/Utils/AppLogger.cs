@@ -61,8 +61,8 @@ namespace Utils
 		/// </summary>
 		public void LoadSetting(IniFile ini, string section)
 		{
-			VerbosityLevel = (IXLogger.Verbosity)ini.GetInt(section, en_Verbosity, (int)IXLogger.Verbosity.normal);
-			ClearLogEvent = (FileLogger.ClearLogfileEvent)ini.GetInt(section, en_ClearEvent, (int)FileLogger.ClearLogfileEvent.disable);
+			VerbosityLevel = (IXLogger.Verbosity)ini.GetInt(section, en_Verbosity, (int)IXLogger.Verbosity.Regular);
+			ClearLogEvent = (FileLogger.ClearLogfileEvent)ini.GetInt(section, en_ClearEvent, (int)FileLogger.ClearLogfileEvent.None);
 			SizeLimit = ini.GetLong(section, en_SizeLimit, Def_SizeLimit);
 			HistorySize = ini.GetInt(section, en_HistorySize, Def_HistorySize);
 			LogFolderTemplate = ini.GetString(section, en_LogFolderTemplate, Def_LogFolderTemplate);
@@ -94,12 +94,12 @@ namespace Utils
 
 			lst.AddListBox(groupName, section, en_Verbosity, T._(en_Verbosity),
 				from.GetInt(section, en_Verbosity,
-					(int)IXLogger.Verbosity.normal),
-				(int)IXLogger.Verbosity.normal,
+					(int)IXLogger.Verbosity.Regular),
+				(int)IXLogger.Verbosity.Regular,
 				LocalizedEnums.NamesOf<IXLogger.Verbosity>(LocalizedEnums.GetNameOf_LogVerbosity));
 			lst.AddListBox(groupName, section, en_ClearEvent, T._("Create new logfile after"),
 				from.GetInt(section, en_ClearEvent,
-					(int)FileLogger.ClearLogfileEvent.disable), 0,
+					(int)FileLogger.ClearLogfileEvent.None), 0,
 				new List<Tuple<string, int>> { new Tuple<string, int>(T._("File size limit exceeds"), 0), new Tuple<string, int>(T._("Every day"), 1) });
 			lst.AddLongUpDown(groupName, section, en_SizeLimit, T._("File size limit"),
 				GetMB(from.GetLong(section, en_SizeLimit, Def_SizeLimit)), GetMB(Def_SizeLimit),

@@ -178,7 +178,7 @@ namespace Utils
 									FilesInfo.FileFormatDescripion fd;
 									// An unrecognized type expands to an empty string, not to the
 									// unchanged macro.
-									if (ffi.GetFileType(srcFilepath, out fileType) == FilesInfo.ParsingResult.Ok
+									if (ffi.GetFileType(srcFilepath, out fileType) == ERetcode.rc_Ok
 									  && (fd = ffi.GetFileDescrByType(fileType)) != null)
 										return fd.name;
 									return "";

@@ -29,7 +29,7 @@ namespace Utils
 
 		#region Public methods
 		///<summary>Starts new record with passed params.</summary>
-		public XmlLogger.Rec NewRec(string text, string attr)
+		public XmlLogger.Rec NewRec(string text, string attr = "?")
 			=> new XmlLogger.Rec{p=this, text=text.ToSafeXmlElementString(), attr=attr};
 
 		///<summary>Starts new record with "Info" sign and passed message.</summary>
@@ -57,7 +57,7 @@ namespace Utils
 
 		///<summary>Clears redirection mark from logger's current record which is equal to passed rec
 		/// and writes this record if write parameter is true.</summary>
-		public void TryRestoreOutput(Rec rec, bool write) {
+		public void TryRestoreOutput(Rec rec, bool write = true) {
 			// Only the rec that is current is written and cleared; passing any other rec leaves
 			// the logger unchanged.
 			if(this.CurrRec==rec) {
@@ -93,22 +93,22 @@ namespace Utils
 		public override void Info(string text) {
 			// Info, Ok and Warning need verbosity above 1, Trace above 2; Error, Fatal and Debug
 			// are always printed.
-			if(this.VerbosityLevel > 1)
+			if((int)this.VerbosityLevel > 1)
 				PrintRecord(text, Sign_Info);
 		}
 		//===========================================================================
 		public override void Ok(string text) {
-			if(this.VerbosityLevel > 1)
+			if((int)this.VerbosityLevel > 1)
 				PrintRecord(text, Sign_Ok);
 		}
 		//===========================================================================
 		public override void Trace(string text) {
-			if(this.VerbosityLevel > 2)
+			if((int)this.VerbosityLevel > 2)
 				PrintRecord(text, Sign_Trace);
 		}
 		//===========================================================================
 		public override void Warning(string text) {
-			if(this.VerbosityLevel > 1)
+			if((int)this.VerbosityLevel > 1)
 				PrintRecord(text, Sign_Warning);
 		}
 		//===========================================================================

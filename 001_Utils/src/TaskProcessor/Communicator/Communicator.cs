@@ -5,7 +5,7 @@ using System.Text;
 using Utils;
 using Utils.Controls;
 using Utils.Localization;
-using Utils.Win32;
+using static Utils.Win32;
 using Entry = Utils.Archive.Entry;
 
 
@@ -783,7 +783,7 @@ namespace TaskProcessor.Communicator
 
             logFilepath.CreateFolder();
             // The timeout is passed in milliseconds. At the default of 5 minutes, that is 300000.
-            return Set(log, "TaskLauncher.exe", useShell: false, (long)timeout.TotalMilliseconds, tlVisible);
+            return Set(log, "TaskLauncher.exe", pathIsAbsolute: false, (long)timeout.TotalMilliseconds, tlVisible);
         }
 
         public void Cleanup()

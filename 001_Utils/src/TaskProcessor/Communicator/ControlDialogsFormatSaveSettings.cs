@@ -165,7 +165,7 @@ namespace TaskProcessor.Communicator
 
     public class MaxCopiesPerJob_CustomDialogData : CustomDialogData
     {
-        public MaxCopiesPerJob_CustomDialogData(in IniFile from, int defaultValue)
+        public MaxCopiesPerJob_CustomDialogData(in IniFile from, int defaultValue = -1)
         {
             Dialog = new MaxCopiesPerJob_PickerControl()
             {

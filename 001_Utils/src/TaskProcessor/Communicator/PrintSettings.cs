@@ -4,6 +4,7 @@ using System.Drawing.Printing;
 using System.Linq;
 using Utils.Controls;
 using Utils;
+using Localization = Utils.Localization;
 
 namespace TaskProcessor.Communicator
 {
@@ -40,8 +41,8 @@ namespace TaskProcessor.Communicator
         public Utils.PrinterResolution printerResolution = Utils.PrinterResolution.AsInPrinter;
         public ScaleMode scaleMode = ScaleMode.Shrink;
         public int zoomPercent = 100;
-        public Position horAlign = Position.Center;
-        public Position verAlign = Position.Center;
+        public Position horAlign = Position.center;
+        public Position verAlign = Position.center;
         public int horOffset = 0;
         public int verOffset = 0;
         public Paper.PD additionalPaperSize = new Paper.PD();
@@ -466,8 +467,8 @@ namespace TaskProcessor.Communicator
             paperSourceForFolderCover = (SourceTrayId)ini.GetInt(section, "FolderCoverTrayID", (int)SourceTrayId.AsInDocument);
             paperSourceForReport = (SourceTrayId)ini.GetInt(section, "ReportTrayID", (int)SourceTrayId.AsInDocument);
             vectorizeText = ini.GetBool(section, "VectorizeText");
-            horAlign = (Position)ini.GetInt(section, "HorAlign", (int)Position.Center);
-            verAlign = (Position)ini.GetInt(section, "VerAlign", (int)Position.Center);
+            horAlign = (Position)ini.GetInt(section, "HorAlign", (int)Position.center);
+            verAlign = (Position)ini.GetInt(section, "VerAlign", (int)Position.center);
             horOffset = ini.GetInt(section, "HorOffset");
             verOffset = ini.GetInt(section, "VerOffset");
             // This fills the existing object in place, so references to it stay valid.
@@ -537,7 +538,7 @@ namespace TaskProcessor.Communicator
                     // check of 12 or more requires at least two characters after the prefix. The
                     // type is resolved by building a dummy file name: "SetHelper_pdf" becomes
                     // "A.pdf".
-                    if (name.Length >= 12 && tpp.fileInfo.GetFileType("A." + name.Substring(10), out ft, false) == ErrorCode.Ok && tpp.AvailablePrintFormats.ContainsKey(ft))
+                    if (name.Length >= 12 && tpp.fileInfo.GetFileType("A." + name.Substring(10), out ft, false) == ERetcode.rc_Ok && tpp.AvailablePrintFormats.ContainsKey(ft))
                     {
                         var helper = ini.GetEnum(section, name, HelperId.Unknown);
                         var writeToRegistry = ini.GetBool(section, name, true, 1);

@@ -119,7 +119,7 @@ namespace TaskProcessor.Communicator
             return string.Format("{0}, {1}, {2}, {3}, {4}, {5}, 0x{6}", family, size.ToString().Replace(',', '.'), sizeUnit, IsBold, italic, underline, color.ToString("X8")); ;
         }
 
-        public static Tp_Font FromIni(Utils.IniFile ini, string section, string entryNamePrefix)
+        public static Tp_Font FromIni(Utils.IniFile ini, string section, string entryNamePrefix = "")
         {
             var obj = new Tp_Font(); obj.Get(in ini, section, entryNamePrefix); return obj;
         }
@@ -262,7 +262,7 @@ namespace TaskProcessor.Communicator
 			return res;
 		}
 
-		public void Get(Utils.IniFile ini, string section, string entryNamePrefix)
+		public void Get(Utils.IniFile ini, string section, string entryNamePrefix = "")
 		{
 			this.enabled = ini.GetBool(section, entryNamePrefix + "Enabled", false, 0);
 
@@ -307,7 +307,7 @@ namespace TaskProcessor.Communicator
 			}
 		}
 
-		public void Set(Utils.IniFile ini, string section, string entryNamePrefix)
+		public void Set(Utils.IniFile ini, string section, string entryNamePrefix = "")
 		{
 			ini.SetBool(section, entryNamePrefix + "Enabled", this.enabled, 0);
 

@@ -5,7 +5,7 @@ using System.Linq;
 using Utils;
 using Utils.Controls;
 using Utils.Localization;
-using Utils.Paper;
+using static Utils.Paper;
 
 using static Utils.Func;
 using static Utils.Localization.T;
@@ -168,11 +168,11 @@ namespace TaskProcessor.Communicator
 					"RasterizationResolution",
 					_("Rasterization resolution"),
 					from.GetInt("General", "RasterizationResolution", 300),
-					defaultValue: 300,
-					minimum: 70,
-					maximum: 2048,
+					defValue: 300,
+					min: 70,
+					max: 2048,
 					step: 150,
-					textFormat: "{0} dpi"
+					format: "{0} dpi"
 					);
 
 			lst.AddBool(strTP,
@@ -404,8 +404,7 @@ namespace TaskProcessor.Communicator
 					_("OCR languages"),
 					values,
 					defaultValues,
-					displayValues,
-					showScrollBar: false);
+					displayValues);
 		}
 
 		public void Set_OutFormats_PIL(PropertyItemList lst, in IniFile from)
@@ -436,7 +435,7 @@ namespace TaskProcessor.Communicator
 			{
 				lst.Begin_SubGroup(strTP, fs.Name.ToUpperInvariant());
 
-				fs.Set_Format_PIL(lst, from, sectionName: fs.SectionName);
+				fs.Set_Format_PIL(lst, from, section: fs.SectionName);
 
 				lst.End_SubGroup();
 			}
@@ -539,7 +538,7 @@ namespace TaskProcessor.Communicator
 				psz,
 				new Paper.PD(),
 				unit: Measurement.Unit.Inch,
-				showDefaultCheckBox: true);
+				showRadioBtn_Defalut: true);
 
 			lst.End_SubGroup();
 
@@ -626,7 +625,7 @@ namespace TaskProcessor.Communicator
 				psz1,
 				new Paper.PD(),
 				unit: Measurement.Unit.Inch,
-				showDefaultCheckBox: true);
+				showRadioBtn_Defalut: true);
 
 			p1 = from.GetFloat("Format.HTML", "PageMargins", 0M, 0);
 			p2 = from.GetFloat("Format.HTML", "PageMargins", 0M, 1);
@@ -866,11 +865,11 @@ namespace TaskProcessor.Communicator
 					"MinColorPixelsQtyPercentThreshold",
 					_("Min pixels quantity threshold"),
 					from.GetFloat("FileInfo", "MinColorPixelsQtyPercentThreshold", 0M),
-					defaultValue: 0M,
-					minimum: 0M,
-					maximum: 100M,
+					defValue: 0M,
+					min: 0M,
+					max: 100M,
 					step: 1M,
-					textFormat: "{0}%"
+					format: "{0}%"
 					);
 
 			lst.AddFloatUpDown(null,
@@ -878,11 +877,11 @@ namespace TaskProcessor.Communicator
 					"MinColorChannelsDifferencePercentThreshold",
 					_("Min channels difference threshold"),
 					from.GetFloat("FileInfo", "MinColorChannelsDifferencePercentThreshold", 0M),
-					defaultValue: 0M,
-					minimum: 0M,
-					maximum: 100M,
+					defValue: 0M,
+					min: 0M,
+					max: 100M,
 					step: 1M,
-					textFormat: "{0}%"
+					format: "{0}%"
 					);
 		}
 

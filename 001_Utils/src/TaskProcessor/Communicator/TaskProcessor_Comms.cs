@@ -143,7 +143,7 @@ namespace TaskProcessor.Communicator
 			};
 		}
 
-		public void Get(IniFile ini, string section, string entryNamePrefix)
+		public void Get(IniFile ini, string section, string entryNamePrefix = "")
 		{
 			this.enabled = ini.GetBool(section, entryNamePrefix + "Enabled", false);
 			this.horPagesOnTheSheet = ini.GetInt(section, entryNamePrefix + "HorPagesOnTheSheet", 1);
@@ -158,7 +158,7 @@ namespace TaskProcessor.Communicator
 			this.printTextWatermark.Get(ini, section, entryNamePrefix + "TextWatermark.");
 		}
 
-		public void Set(IniFile ini, string section, string entryNamePrefix)
+		public void Set(IniFile ini, string section, string entryNamePrefix = "")
 		{
 			ini.SetBool(section, entryNamePrefix + "Enabled", this.enabled);
 			ini.SetInt(section, entryNamePrefix + "HorPagesOnTheSheet", this.horPagesOnTheSheet);
@@ -207,7 +207,7 @@ namespace TaskProcessor.Communicator
 			// the same indexes, so the two methods must keep that pairing.
 			this.width = ini.GetInt(section, "Size", 0, 0);
 			this.height = ini.GetInt(section, "Size", 0, 1);
-			this.units = (Measurement.Unit)ini.GetInt(section, "Units", (int)Measurement.Unit.Millimeters);
+			this.units = (Measurement.Unit)ini.GetInt(section, "Units", (int)Measurement.Unit.Millimeter);
 			this.nozoom = ini.GetBool(section, "Nozoom", false);
 			this.scaleType = (ScaleType)ini.GetInt(section, "ScaleType", (int)ScaleType.Bicubic);
 			this.fitAlign = (Position)ini.GetInt(section, "FitAlign", (int)Position.center);
@@ -450,7 +450,7 @@ namespace TaskProcessor.Communicator
 			failedFolder = ini.GetString(section, "FailedFolder", "");
 		}
 
-		public void Set(IniFile ini, string section)
+		public void Set(IniFile ini, string section = "Query")
 		{
 			ini.SetString(section, "Address", address);
 			ini.SetInt(section, "ServerType", (int)serverType);
@@ -534,7 +534,7 @@ namespace TaskProcessor.Communicator
 			moveFiles = ini.GetBool(section, "MoveFiles", false);
 		}
 
-		public void Set(IniFile ini, string section)
+		public void Set(IniFile ini, string section = "Query")
 		{
 			ini.SetString(section, "HostName", hostName);
 			ini.SetString(section, "UserName", userName);

@@ -235,7 +235,7 @@ namespace Utils.Controls
 			Add(listTextMultiSelectItem);
 		}
 
-		public void AddEnumMultiSelect<T>(string groupName, string section, string name, string displayName, in List<T> selectedItems, in List<T> defaultSelectedItems, in List<T> choices, string format = null, bool sort = false) where T : Enum
+		public void AddEnumMultiSelect<T>(string groupName, string section, string name, string displayName, in List<T> selectedItems, in List<T> defaultSelectedItems, in List<T> choices = null, string format = null, bool sort = false) where T : Enum
 		{
 			ListTextMultiSelectItem ms = new ListTextMultiSelectItem
 			{
@@ -592,7 +592,7 @@ namespace Utils.Controls
 			Add(stringListMixedWithComboBoxItem);
 		}
 
-		public void AddPaperSizePicker(string groupName, string section, string name, string displayName, Paper.PD paperSize, Paper.PD defaultPaperSize, Measurement.Unit unit, bool showRadioBtn_Defalut = true)
+		public void AddPaperSizePicker(string groupName, string section, string name, string displayName, Paper.PD paperSize, Paper.PD defaultPaperSize, Measurement.Unit unit = Measurement.Unit.Inch, bool showRadioBtn_Defalut = true)
 		{
 			Add(new PaperSizeItem
 			{

@@ -47,7 +47,7 @@ namespace Utils.Controls
 		{
 			// Stored as 16 hex digits of ticks; one second is 10,000,000 ticks, written
 			// 0000000000989680.
-			ini.SetLong(Section, Name, SelectedTime.Ticks, 0L, "{0:X16}");
+			ini.SetLong(Section, Name, SelectedTime.Ticks, 0, "{0:X16}");
 		}
 
 		public override ItemBase Clone()

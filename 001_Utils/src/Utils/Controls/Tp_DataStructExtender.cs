@@ -14,7 +14,7 @@ namespace Utils.Controls
 		/// Turns a key-to-name map into (name, key) pairs for a list box, optionally dropping one
 		/// key. Negative keys act as special entries shown first.
 		/// </summary>
-		public static List<Tuple<string, int>> Dict2IniUIList(Dictionary<int, string> from, int? exclude)
+		public static List<Tuple<string, int>> Dict2IniUIList(Dictionary<int, string> from, int? exclude = null)
 		{
 			var l = new List<Tuple<string, int>>();
 			foreach(var d in from)

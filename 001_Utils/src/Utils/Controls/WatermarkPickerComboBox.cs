@@ -1,4 +1,4 @@
-using Measurement;
+using static Utils.Measurement;
 
 using System;
 using System.ComponentModel;
