@@ -9,6 +9,8 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media;
 
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace Utils.Controls
 {
 	/// <summary>
@@ -18,6 +20,9 @@ namespace Utils.Controls
 	/// </summary>
 	public class ButtonedEdit : TextBox
 	{
+		// The default template (Themes/Generic.xaml) holds the Btn_btn part.
+		static ButtonedEdit() => DefaultStyleKeyProperty.OverrideMetadata(typeof(ButtonedEdit), new FrameworkPropertyMetadata(typeof(ButtonedEdit)));
+
 		public static readonly DependencyProperty ClickProperty =
 			DependencyProperty.Register("Click", typeof(RoutedEventHandler), typeof(ButtonedEdit), new PropertyMetadata(null));
 
@@ -163,6 +168,8 @@ namespace Utils.Controls
 
 	public partial class DecimalUpDown : Control, INotifyPropertyChanged
 	{
+		static DecimalUpDown() => DefaultStyleKeyProperty.OverrideMetadata(typeof(DecimalUpDown), new FrameworkPropertyMetadata(typeof(DecimalUpDown)));
+
 		/// <summary>
 		/// False until OnApplyTemplate finishes. Until then ClipValue does nothing, so values set
 		/// earlier are not clipped until Value, Minimum or Maximum next changes.

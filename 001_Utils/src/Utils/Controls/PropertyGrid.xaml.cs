@@ -427,6 +427,25 @@ namespace Utils.Controls
         }
 
 
+        private void MultiSelect_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is ListBox lb && lb.DataContext is ListTextMultiSelectItem item && item.ListSelectedText != null)
+                foreach (var text in item.ListSelectedText.Keys)
+                    lb.SelectedItems.Add(text);
+        }
+
+        private void MultiSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if ((sender as ListBox)?.DataContext is ListTextMultiSelectItem item)
+            {
+                foreach (string text in e.AddedItems)
+                    item.Select(text, true);
+                foreach (string text in e.RemovedItems)
+                    item.Select(text, false);
+                DataValuesChanged?.Invoke(sender, e);
+            }
+        }
+
         private void ComboBox_DropDownClosed(object sender, EventArgs e)
         {
             if(DataValuesChanged != null)
