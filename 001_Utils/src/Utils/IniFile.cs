@@ -110,6 +110,8 @@ namespace Utils
 		private static List<object> ParseValues(string text)
 		{
 			var list = new List<object>();
+			if (text.Trim().Length == 0)
+				return list;
 			int i = 0;
 			while (true)
 			{
