@@ -67,7 +67,7 @@ namespace TaskLauncher
         /// </summary>
         public ERetcode CollageFiles(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             string workFolder = null;
             try
             {
@@ -76,19 +76,19 @@ namespace TaskLauncher
                 FCTaskProc.ITaskProc.EHelperID clgHelperID;
                 switch (outFormat)
                 {
-                    case FileType._tiff:
+                    case FileType.Tiff:
                         clgHelperID = FCTaskProc.ITaskProc.EHelperID.eSG_Collage;
                         break;
-                    case FileType._pdf:
+                    case FileType.Pdf:
                         clgHelperID = FCTaskProc.ITaskProc.EHelperID.eLP_Collage;
                         break;
                     default:
-                        return ERetcode.eIllegalValue;
+                        return ERetcode.rc_InvalidParameter;
                 }
                 List<string> paths = ini.GetStringEntriesList("Query", "F_");
                 if (paths.IsNullOrEmpty())
                 {
-                    return ERetcode.eNotFound;
+                    return ERetcode.rc_ItemNotFound;
                 }
 
                 FCTaskProc.ITaskProc.CDataCallback cd = new FCTaskProc.ITaskProc.CDataCallback() { ps = FCTaskProc.ITaskProc.CDataCallback.EProcStage.eProcessingDoc };
@@ -103,7 +103,7 @@ namespace TaskLauncher
                 IniFile iniChild = new IniFile();
                 iniChild.SetString("Query", "Verb", "ConvertFile");
                 iniChild.SetString("Query", "OutFolder", workFolder);
-                Func.SetFileType(iniChild, "Query", "OutFormat", fileInfo, FileType._tiff);
+                Func.SetFileType(iniChild, "Query", "OutFormat", fileInfo, FileType.Tiff);
                 iniChild.SetInt("Query", "ExistingFileActions", 0);
                 // The intermediate conversion writes every page. Raster files already in the list
                 // are used without conversion.
@@ -113,7 +113,7 @@ namespace TaskLauncher
 
                 foreach (var itPath in paths)
                 {
-                    if (!CallbackImpl(ref cd)) { return ERetcode.eUserAbort; }
+                    if (!CallbackImpl(ref cd)) { return ERetcode.rc_Cancel; }
 
                     fileInfo.GetFileType(itPath, out FileType fileType);
                     if (FilesInfo.IsRaster(fileType))
@@ -129,8 +129,8 @@ namespace TaskLauncher
                 }
                 if (srcFiles.IsNullOrEmpty())
                 {
-                    // eExpired here means that no usable raster input remained after conversion.
-                    return ERetcode.eExpired;
+                    // rc_FileListIsEmpty here means that no usable raster input remained after conversion.
+                    return ERetcode.rc_FileListIsEmpty;
                 }
 
                 // The engine gets a copy of the query in a Collage section with the F_ entries
@@ -153,7 +153,7 @@ namespace TaskLauncher
                 {
                     foreach (var it in srcFiles)
                     {
-                        if (!CallbackImpl(ref cd)) { return ERetcode.eUserAbort; }
+                        if (!CallbackImpl(ref cd)) { return ERetcode.rc_Cancel; }
 
                         con.Print($"{it}\n");
                         de.mw.outFileNameTemplate = Path.GetFileName(it);
@@ -161,11 +161,11 @@ namespace TaskLauncher
                         // F_ list was cleared above.
                         de.jobIniFile.SetString("Collage", "F_0", it);
                         rc = tpImpl.CollageFilesList(ref de);
-                        if ((rc == ERetcode.eOK) && (de.saOutFilesList.IsEmpty()))
+                        if ((rc == ERetcode.rc_Ok) && (de.saOutFilesList.IsEmpty()))
                         {
-                            rc = ERetcode.eNotFound;
+                            rc = ERetcode.rc_ItemNotFound;
                         }
-                        if (rc != ERetcode.eOK)
+                        if (rc != ERetcode.rc_Ok)
                         {
                             break;
                         }
@@ -173,21 +173,21 @@ namespace TaskLauncher
                 }
                 else
                 {
-                    if (!CallbackImpl(ref cd)) { return ERetcode.eUserAbort; }
+                    if (!CallbackImpl(ref cd)) { return ERetcode.rc_Cancel; }
 
                     de.jobIniFile.SetStringEntriesList(srcFiles, "Collage", "F_");
                     rc = tpImpl.CollageFilesList(ref de);
                 }
-                if ((rc == ERetcode.eOK) && (de.saOutFilesList.IsEmpty()))
+                if ((rc == ERetcode.rc_Ok) && (de.saOutFilesList.IsEmpty()))
                 {
-                    rc = ERetcode.eNotFound;
+                    rc = ERetcode.rc_ItemNotFound;
                 }
 
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     con.Ok(" Ok \n");
                     ini.Clear();
-                    ini.SetInt("Result", "Retcode", (int)ERetcode.eOK);
+                    ini.SetInt("Result", "Retcode", (int)ERetcode.rc_Ok);
 
                     ini.SetInt("Result", "Files", de.saOutFilesList.Count);
                     for (int i = 0; i < de.saOutFilesList.Count; i++)
@@ -206,7 +206,7 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
@@ -223,7 +223,7 @@ namespace TaskLauncher
         /// </summary>
         public ERetcode CombineFiles(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
 
             FCTaskProc.ITaskProc.CHelperInfo hi = new FCTaskProc.ITaskProc.CHelperInfo()
             {
@@ -237,7 +237,7 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 log?.Error(ex.ToString());
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             List<string> combineFiles = new List<string>();
@@ -261,11 +261,11 @@ namespace TaskLauncher
                 }
             }
 
-            // Returns eNotFound when no file matches a type the helper accepts, even if other
+            // Returns rc_ItemNotFound when no file matches a type the helper accepts, even if other
             // files were given.
             if (introFiles.IsNullOrEmpty())
             {
-                return ERetcode.eNotFound;
+                return ERetcode.rc_ItemNotFound;
             }
 
             con.Print($"CombineFiles: {introFiles.Count}\n");
@@ -292,12 +292,12 @@ namespace TaskLauncher
             {
                 errorDetails = $"{ex}\n";
             }
-            if ((rc == ERetcode.eOK) && (de.saOutFilesList.IsEmpty()))
+            if ((rc == ERetcode.rc_Ok) && (de.saOutFilesList.IsEmpty()))
             {
-                rc = ERetcode.eNotFound;
+                rc = ERetcode.rc_ItemNotFound;
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok(" Ok \n");
                 log.AppendFromTPHelperLog_IfVerbose(rc);
@@ -490,13 +490,13 @@ namespace TaskLauncher
                 // before LoadFromString.
                 ini.LoadFromString("\xFEFF[Settings]\nUseABC=0\nUseOCR=0\nLogVerbosity=\"Verbose\"\n");
                 ERetcode rc = Init_TaskProc(ini, ref emsg, ref dmsg);
-                if (rc != ERetcode.eOK)
+                if (rc != ERetcode.rc_Ok)
                 {
                     con.Error($"Init-TP failed: {Func.GetErrorCodeString(rc)}\n{emsg}\n");
                 }
                 // Reading Cfw creates the conversion wrapper now and not during the first command.
                 var dummy = Cfw;
-                return rc == ERetcode.eOK;
+                return rc == ERetcode.rc_Ok;
             }
             return true;
         }
@@ -511,7 +511,7 @@ namespace TaskLauncher
             CHelperInfo hi = new CHelperInfo();
             foreach (EHelperID o in Enum.GetValues(typeof(EHelperID)))
             {
-                if (o == EHelperID.eNone)
+                if (o == EHelperID.Unknown)
                 {
                     continue;
                 }
@@ -561,13 +561,13 @@ namespace TaskLauncher
         }
         /// <summary>
         /// A disabled helper is removed from the conversion wrapper now and remembered in
-        /// disabledHelpers. An unknown name maps to eNone and is reported as not found.
+        /// disabledHelpers. An unknown name maps to Unknown and is reported as not found.
         /// </summary>
         private void DisableHelper(string helperName)
         {
             if (Init_Standalone())
             {
-                EHelperID hid = helperName.TryEnumParse(EHelperID.eNone);
+                EHelperID hid = helperName.TryEnumParse(EHelperID.Unknown);
                 con.Print($"dh {hid}: {(Cfw.codecs.RemoveAll(x => x.helperId == hid) > 0 ? "Helper disabled" : "Helper not found")}\n");
                 disabledHelpers.Add(hid);
             }
@@ -602,7 +602,7 @@ namespace TaskLauncher
                     con.Print($"Run script {i + 1} of {n1}\n");
                 }
                 ERetcode rc = RunJob(job, out string dmsg);
-                if (rc != ERetcode.eOK)
+                if (rc != ERetcode.rc_Ok)
                 {
                     con.Error($"RunScript-rc={Func.GetErrorCodeString(rc)}\n{dmsg}\n");
                 }
@@ -619,12 +619,12 @@ namespace TaskLauncher
             fileInfo.GetFileType("A." + from, out FileType f);
             fileInfo.GetFileType("A." + to, out FileType t);
 
-            if (f == FileType.eUnknown)
+            if (f == FileType.Unknown)
             {
                 con.Error($"Unknown file type \"{from}\"\n");
                 return;
             }
-            if (t == FileType.eUnknown)
+            if (t == FileType.Unknown)
             {
                 con.Error($"Unknown file type \"{to}\"\n");
                 return;
@@ -649,7 +649,7 @@ namespace TaskLauncher
 
             fileInfo.GetFileType("A." + to, out FileType t);
             con.Print($"dst: {t}\n");
-            if (t == FileType.eUnknown)
+            if (t == FileType.Unknown)
             {
                 con.Error("Unknown file type!\n");
                 return;
@@ -657,7 +657,7 @@ namespace TaskLauncher
 
             ERetcode rc = Cfw.GetConversionsForFormat(t, out List<Tuple<FileType, List<FCTaskProc.ITaskProc.EHelperID>>> helpersAndFormats);
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 // Orders by chain length, then by first helper id. Entries of equal length with
                 // the same helpers compare as equal.
@@ -699,24 +699,24 @@ namespace TaskLauncher
 
             fileInfo.GetFileType("A." + to, out FileType toType);
             con.Print($"dst: {toType}\n");
-            if (toType == FileType.eUnknown)
+            if (toType == FileType.Unknown)
             {
                 con.Error($"Unknown file type!\n");
                 return;
             }
 
-            FileType fromType = FileType.eUnknown;
+            FileType fromType = FileType.Unknown;
             if (from != null)
             {
                 fileInfo.GetFileType("A." + from, out fromType);
             }
 
             ERetcode rc = Cfw.GetConversionsForFormat(out List<Tuple<FileType, List<List<List<ConvertFileWrapper.Codec>>>>> conversions, toType);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 foreach (var reverseCnv in conversions)
                 {
-                    if (!((fromType == FileType.eUnknown) || (reverseCnv.Item1 == fromType)))
+                    if (!((fromType == FileType.Unknown) || (reverseCnv.Item1 == fromType)))
                     {
                         continue;
                     }
@@ -763,7 +763,7 @@ namespace TaskLauncher
 
             fileInfo.GetFileType("A." + frm, out FileType prnType);
             con.Print($"format: {prnType}\n");
-            if ((prnType == FileType.eUnknown) && (frm != "all"))
+            if ((prnType == FileType.Unknown) && (frm != "all"))
             {
                 con.Error($"Unknown file type!\n");
                 return;
@@ -966,11 +966,11 @@ namespace TaskLauncher
 
             if (de.sFile.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             con.Print($"Processing: {de.sFile}\n");
-            ERetcode rc = ERetcode.eError;
+            ERetcode rc = ERetcode.rc_Error;
             try
             {
                 rc = tpImpl.GetFilesList(ref de);
@@ -978,10 +978,10 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
                 ini.Clear();
@@ -1014,14 +1014,14 @@ namespace TaskLauncher
             con.Print($"SetConvertSettings\n");
             Cfw.SetConvertSettings(ini, ref result, ref errorDetails);
             ForceRefreshUI();
-            return ERetcode.eOK;
+            return ERetcode.rc_Ok;
         }
 
         private ERetcode ConvertFile(IniFile ini, ref string result, ref string errorDetails)
         {
             var dummy = new List<string>();
             ERetcode rc = ConvertFile(ini, dummy, ref errorDetails, out var dummy1);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 result = GetOutFilesAsString_IfSuccess(dummy);
             }
@@ -1039,14 +1039,14 @@ namespace TaskLauncher
 
             if (path.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             FileType ot = Func.GetFileType(ini, "Query", "OutFormat", fileInfo);
             con.Print($"Convert \"{path}\" to {ot}\n");
 
             ERetcode rc = Cfw.Convert(ini, path, ref errorDetails, commonOutFilesList, out extractedFiles);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok(" Ok \n");
             }
@@ -1077,8 +1077,8 @@ namespace TaskLauncher
             List<FileType> dstFormats = new List<FileType>();
             for (int i = 0; ; i++)
             {
-                FileType f = (FileType)ini.GetInt("Query", $"DstFormat_{i}", (int)FileType.eUnknown);
-                if (f == FileType.eUnknown)
+                FileType f = (FileType)ini.GetInt("Query", $"DstFormat_{i}", (int)FileType.Unknown);
+                if (f == FileType.Unknown)
                 {
                     break;
                 }
@@ -1087,7 +1087,7 @@ namespace TaskLauncher
 
             ERetcode rc = Cfw.GetConversionsForFormatList(dstFormats, out var convChains);
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($" Ok \n");
                 ini.Clear();
@@ -1105,13 +1105,13 @@ namespace TaskLauncher
                     row++;
                 }
 
-                HashSet<FCTaskProc.ITaskProc.EAppID> allPossibleApps = new HashSet<FCTaskProc.ITaskProc.EAppID>();
+                HashSet<AppId> allPossibleApps = new HashSet<AppId>();
                 CHelperInfo h = new CHelperInfo();
                 h.procedureID = FCTaskProc.ITaskProc.EProcID.ePC_LasterProOriginalFormat;
                 h.checkInstalledApps = false;
                 foreach (FCTaskProc.ITaskProc.EHelperID it in Enum.GetValues(typeof(FCTaskProc.ITaskProc.EHelperID)))
                 {
-                    if (it == FCTaskProc.ITaskProc.EHelperID.eNone)
+                    if (it == FCTaskProc.ITaskProc.EHelperID.Unknown)
                         continue;
                     try
                     {
@@ -1179,12 +1179,12 @@ namespace TaskLauncher
         {
             if (!enableCustomScripts)
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
             var script = GetScript(MethodBase.GetCurrentMethod().Name);
             if (script.IsNullOrEmpty())
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
 
             var var = new Dictionary<string, object>()
@@ -1196,26 +1196,26 @@ namespace TaskLauncher
         }
         /// <summary>
         /// Runs the script once per converted file. The script can set "result" to an ERetcode to
-        /// stop with that code. Returns eNoData only when it did nothing; with files and a script,
+        /// stop with that code. Returns rc_UndefinedError only when it did nothing; with files and a script,
         /// the loop sets the code.
         /// </summary>
         internal ERetcode OnConvertCompletedSuccessfully_Handler(List<string> filesList, ref string errorDetails)
         {
             if (!enableCustomScripts)
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
             if (filesList.IsEmpty())
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
             var script = GetScript(MethodBase.GetCurrentMethod().Name);
             if (script.IsNullOrEmpty())
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
 
-            var rc = ERetcode.eNoData;
+            var rc = ERetcode.rc_UndefinedError;
             foreach (var it in filesList)
             {
                 var var = new Dictionary<string, object>
@@ -1224,14 +1224,14 @@ namespace TaskLauncher
                     ["mw"] = this,
                     ["result"] = null
                 };
-                if ((rc = TL_PyScript(script, var, ref errorDetails)) != ERetcode.eOK)
+                if ((rc = TL_PyScript(script, var, ref errorDetails)) != ERetcode.rc_Ok)
                 {
                     break;
                 }
 
                 if (var["result"] is ERetcode irc)
                 {
-                    if (irc != ERetcode.eOK)
+                    if (irc != ERetcode.rc_Ok)
                     {
                         rc = irc;
                         break;
@@ -1247,7 +1247,7 @@ namespace TaskLauncher
         /// </summary>
         private ERetcode CheckMailBoxSettings(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             try
             {
                 Tp_IncomingEMailSettings es = Tp_IncomingEMailSettings.FromIni(ini, "Query");
@@ -1279,10 +1279,10 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
                 ini.Clear();
@@ -1306,7 +1306,7 @@ namespace TaskLauncher
         /// </summary>
         private ERetcode GetEMailMessages(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             List<CFileData> dt = null;
             try
             {
@@ -1322,7 +1322,7 @@ namespace TaskLauncher
                         flds = EPop3ListFields.eMessageCount
                     };
                     rc = tpImpl.GetPOP3MessagesList(ref req);
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         return rc;
                     }
@@ -1340,7 +1340,7 @@ namespace TaskLauncher
                         reqInfo.saMessageUniqueIDs.Add(it.sUniqueID);
                     }
                     rc = tpImpl.GetPOP3MessagesInfoList(ref reqInfo);
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         return rc;
                     }
@@ -1360,7 +1360,7 @@ namespace TaskLauncher
                         r.saMessageUniqueIDs.Add(it.sUniqueID);
                     }
                     rc = tpImpl.GetPOP3Messages(ref r);
-                    if (rc == ERetcode.eOK)
+                    if (rc == ERetcode.rc_Ok)
                     {
                         dt = r.saOutFilesList;
                     }
@@ -1404,7 +1404,7 @@ namespace TaskLauncher
 
 
                     rc = tpImpl.GetIMAPMessagesList(ref req);
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         return rc;
                     }
@@ -1443,7 +1443,7 @@ namespace TaskLauncher
                         }
                     }
                     rc = tpImpl.GetIMAPMessages(ref r);
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         return rc;
                     }
@@ -1454,11 +1454,11 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     con.Ok($"Ok\n");
                     ini.Clear();
@@ -1481,17 +1481,17 @@ namespace TaskLauncher
         }
         /// <summary>
         /// Applies per-message actions from sections M_0 to M_{Messages-1}: mark as read, delete,
-        /// or move to a folder. POP3 returns eNotSupported.
+        /// or move to a folder. POP3 returns rc_InvalidOperation.
         /// </summary>
         private ERetcode DoEMailMessagesAction(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             try
             {
                 Tp_IncomingEMailSettings es = Tp_IncomingEMailSettings.FromIni(ini, "Query");
                 if (es.serverType == Tp_IncomingEMailSettings.ServerType.POP3)
                 {
-                    return ERetcode.eNotSupported;
+                    return ERetcode.rc_InvalidOperation;
                 }
                 else
                 {
@@ -1517,11 +1517,11 @@ namespace TaskLauncher
                         }
 
                         Tp_IncomingEMailSettings.PostProcessAction a = (Tp_IncomingEMailSettings.PostProcessAction)ini.GetInt(sSection, "Action", -1);
-                        if (a == Tp_IncomingEMailSettings.PostProcessAction.DELETE)
+                        if (a == Tp_IncomingEMailSettings.PostProcessAction.DeleteFromServer)
                         {
                             msg.acts[EMessageAction.ePostAction_DeleteAll] = string.Empty;
                         }
-                        else if (a == Tp_IncomingEMailSettings.PostProcessAction.MOVE_TO_FOLDER)
+                        else if (a == Tp_IncomingEMailSettings.PostProcessAction.MoveToAnotherFolder)
                         {
                             msg.acts[EMessageAction.ePostAction_MoveAllToFolder] = ini.GetString(sSection, "Folder");
                         }
@@ -1535,11 +1535,11 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     con.Ok($"Ok\n");
                     ini.Clear();
@@ -1567,7 +1567,7 @@ namespace TaskLauncher
         public ERetcode ExtractContent(IniFile ini, ref string result, ref string errorDetails)
         {
             ERetcode rc = ExtractContent(ini, out var extractedFiles);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 ini.Clear();
                 ini.SetInt("Result", "Retcode", (int)rc);
@@ -1612,12 +1612,12 @@ namespace TaskLauncher
         {
             con.Print("Run IronPython script\n");
 
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             try
             {
                 if (!InitExtender(ref errorDetails))
                 {
-                    return ERetcode.eScriptInitFail;
+                    return ERetcode.rc_PluginNotFound;
                 }
 
                 // Reflection writes ref values back into the args array, so result and
@@ -1636,15 +1636,15 @@ namespace TaskLauncher
                 errorDetails += "\n" + ex.Message;
                 if (tlExtender == null || instance == null || theType == null || method == null)
                 {
-                    rc = ERetcode.eScriptInitFail;
+                    rc = ERetcode.rc_PluginNotFound;
                 }
                 else
                 {
-                    rc = ERetcode.eFault;
+                    rc = ERetcode.rc_InternalError;
                 }
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok(" Ok \n");
             }
@@ -1660,12 +1660,12 @@ namespace TaskLauncher
         {
             con.Print("TL.Run IronPython script\n");
 
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             try
             {
                 if (!InitExtender(ref errorDetails))
                 {
-                    return ERetcode.eScriptInitFail;
+                    return ERetcode.rc_PluginNotFound;
                 }
 
                 object[] args = { script, vars, errorDetails };
@@ -1681,15 +1681,15 @@ namespace TaskLauncher
                 errorDetails += "\n" + ex.Message;
                 if (tlExtender == null || instance == null || theType == null || method == null)
                 {
-                    rc = ERetcode.eScriptInitFail;
+                    rc = ERetcode.rc_PluginNotFound;
                 }
                 else
                 {
-                    rc = ERetcode.eFault;
+                    rc = ERetcode.rc_InternalError;
                 }
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok(" Ok \n");
             }
@@ -1743,7 +1743,7 @@ namespace TaskLauncher
         {
             var dummy1 = new List<string>();
             ERetcode rc = AddWatermark(ini, ini, dummy1, ref errorDetails);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 result = GetOutFilesAsString_IfSuccess(dummy1);
             }
@@ -1751,7 +1751,7 @@ namespace TaskLauncher
         }
         /// <summary>
         /// Adds watermarks to a PDF or a raster image, then saves in the same format. Any other
-        /// type is logged and returns eOK with no output. Each Watermark_1, Watermark_2, ...
+        /// type is logged and returns rc_Ok with no output. Each Watermark_1, Watermark_2, ...
         /// section is one watermark, read until the first missing number. An ImagePath entry makes
         /// it an image watermark, otherwise it is text.
         /// </summary>
@@ -1760,15 +1760,15 @@ namespace TaskLauncher
             string path = ini.GetString("Query", "Filepath");
             if (path.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             fileInfo.GetFileType(path, out var ft);
-            if ((ft != FileType._pdf)
-                && ((ft < FileType._jpeg) || (ft > FileType._png)))
+            if ((ft != FileType.Pdf)
+                && ((ft < FileType.Jpeg) || (ft > FileType.Png)))
             {
                 log.Warning($"Watermark on {ft} not supported yet\n");
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
             Func.SetFileType(ini, "Query", "OutFormat", fileInfo, ft);
 
@@ -1776,7 +1776,7 @@ namespace TaskLauncher
             {
                 sFile = path,
                 jobIniFile = jobIniFile,
-                helperID = (ft == FileType._pdf) ? FCTaskProc.ITaskProc.EHelperID.eCollector : FCTaskProc.ITaskProc.EHelperID.eSG_Collage
+                helperID = (ft == FileType.Pdf) ? FCTaskProc.ITaskProc.EHelperID.eCollector : FCTaskProc.ITaskProc.EHelperID.eSG_Collage
             };
             de.mw.srcFilepath = path;
             de.mw.outFileNameTemplate = ini.GetString("Query", "OutFileNameTemplate", "{*SrcFilename}{*WorksheetName}{*SrcFileMPageNo}.{*DstFileExt}");
@@ -1784,17 +1784,17 @@ namespace TaskLauncher
 
             switch (ft)
             {
-                case FileType._pdf:
-                    de.SaveSettings = new CPDFSaveSettings() { ps = ini.FromIni<Pdf_SaveSettings>() };
+                case FileType.Pdf:
+                    de.SaveSettings = new CPDFSaveSettings() { ps = FormatSaveSettings.FromIni<Pdf_SaveSettings>(ini) };
                     break;
-                case FileType._jpeg:
-                    de.SaveSettings = new CJPEGSaveSettings() { js = ini.FromIni<Jpeg_SaveSettings>() };
+                case FileType.Jpeg:
+                    de.SaveSettings = new CJPEGSaveSettings() { js = FormatSaveSettings.FromIni<Jpeg_SaveSettings>(ini) };
                     break;
-                case FileType._png:
-                    de.SaveSettings = new CPNGSaveSettings() { ps = ini.FromIni<Png_SaveSettings>(), nResolution = ini.GetInt("Query", "RasterizationResolution", 300) };
+                case FileType.Png:
+                    de.SaveSettings = new CPNGSaveSettings() { ps = FormatSaveSettings.FromIni<Png_SaveSettings>(ini), nResolution = ini.GetInt("Query", "RasterizationResolution", 300) };
                     break;
-                case FileType._tiff:
-                    de.SaveSettings = new CTIFFSaveSettings() { ts = ini.FromIni<Tiff_SaveSettings>(), nResolution = ini.GetInt("Query", "RasterizationResolution", 300) };
+                case FileType.Tiff:
+                    de.SaveSettings = new CTIFFSaveSettings() { ts = FormatSaveSettings.FromIni<Tiff_SaveSettings>(ini), nResolution = ini.GetInt("Query", "RasterizationResolution", 300) };
                     break;
             }
 
@@ -1828,36 +1828,36 @@ namespace TaskLauncher
                 if (!ini.GetString(section, "ImagePath").IsNullOrEmpty())
                 {
                     cw = new FCTaskProc.ITaskProc.CImageWatermark();
-                    Tp_ImageWatermark.FromIni(ini, section).To_CImageWatermark((FCTaskProc.ITaskProc.CImageWatermark)cw);
+                    Tp_ImageWatermark.FromIni(ini, section, "").To_CImageWatermark((FCTaskProc.ITaskProc.CImageWatermark)cw);
                 }
                 else
                 {
                     cw = new FCTaskProc.ITaskProc.CTextWatermark();
-                    Tp_TextWatermark.FromIni(ini, section).To_CTextWatermark((FCTaskProc.ITaskProc.CTextWatermark)cw);
+                    Tp_TextWatermark.FromIni(ini, section, "").To_CTextWatermark((FCTaskProc.ITaskProc.CTextWatermark)cw);
                 }
 
                 de.EditOperationsList.Add(cw);
             }
 
             con.Print($"Adding watermark: {de.sFile}\n");
-            ERetcode rc = ERetcode.eError;
+            ERetcode rc = ERetcode.rc_Error;
             try
             {
                 log.ClearTPHelperLog();
                 rc = tpImpl.ConvertFile(ref de);
                 log.AppendFromTPHelperLog(rc);
-                if ((rc == ERetcode.eOK) && (de.saOutFilesList.IsEmpty()))
+                if ((rc == ERetcode.rc_Ok) && (de.saOutFilesList.IsEmpty()))
                 {
-                    rc = ERetcode.eNotFound;
+                    rc = ERetcode.rc_ItemNotFound;
                 }
             }
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok(" Ok \n");
                 for (int i = 0; i < de.saOutFilesList.Count; i++)
@@ -1883,22 +1883,22 @@ namespace TaskLauncher
 
             if (url.IsNullOrEmpty() || outFolder.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData_Or_IllegalValue;
+                return ERetcode.rc_InvalidParameter;
             }
 
             WebClientEx wc = new WebClientEx() { timeout = ini.GetInt("Query", "Timeout", 300000) };
 
             con.Print($"Downloading: {url}\n");
 
-            ERetcode rc = ERetcode.eError;
+            ERetcode rc = ERetcode.rc_Error;
             if (wc.SaveFileToFolder(outFolder, url, userAgent))
             {
-                rc = ERetcode.eOK;
+                rc = ERetcode.rc_Ok;
                 con.Ok(" Ok \n");
             }
             else
             {
-                rc = ERetcode.eCantCreateFile;
+                rc = ERetcode.rc_FileIOError;
                 errorDetails += "\n" + wc.errorMsg;
                 con.Error($" Error: {Func.GetErrorCodeString(rc)}\n{errorDetails}\n");
             }
@@ -1908,7 +1908,7 @@ namespace TaskLauncher
         }
 
         /// <summary>
-        /// eArchiveNotSupported is shown as a warning because it also means the file had nothing to
+        /// rc_FileFormatNotSupported is shown as a warning because it also means the file had nothing to
         /// extract.
         /// </summary>
         public ERetcode ExtractContent(IniFile ini, out List<Archive.Entry> extractedFiles)
@@ -1918,11 +1918,11 @@ namespace TaskLauncher
             con.Print($"ExtractContent\n");
 
             ERetcode rc = Ecw.ExtractContent(ini, ref extractedFiles);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($" Ok \n");
             }
-            else if (rc == ERetcode.eArchiveNotSupported)
+            else if (rc == ERetcode.rc_FileFormatNotSupported)
             {
                 con.Warning($"{Func.GetErrorCodeString(rc)}\n");
             }
@@ -1958,9 +1958,9 @@ namespace TaskLauncher
             ini.SetBool("Query", "PutMainDocFilenameBeforeItsAttachmentsInList", putMainDocFilenameBeforeItsAttachmentsInList);
 
             ERetcode rc = ExtractContent(ini, out extractedFiles);
-            if (rc == ERetcode.eArchiveNotSupported)
+            if (rc == ERetcode.rc_FileFormatNotSupported)
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
 
             return rc;
@@ -1982,11 +1982,11 @@ namespace TaskLauncher
             ini.SetBool("Query", "ExtractAttachments", true);
 
             ERetcode rc = ExtractContent(ini, out var extractedFiles);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 if (extractedFiles.IsNullOrEmpty())
                 {
-                    rc = ERetcode.eNotFound;
+                    rc = ERetcode.rc_ItemNotFound;
                 }
                 else
                 {
@@ -1994,9 +1994,9 @@ namespace TaskLauncher
                 }
             }
 
-            if (rc == ERetcode.eArchiveNotSupported)
+            if (rc == ERetcode.rc_FileFormatNotSupported)
             {
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
 
             return rc;
@@ -2012,7 +2012,7 @@ namespace TaskLauncher
 
             if (path.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             string workFolder = null;
@@ -2020,7 +2020,7 @@ namespace TaskLauncher
             bool exact = ini.GetBool("Query", "PagesNumber_ExactButSlowly");
             if (verb == FCTaskProc.ITaskProc.EGetInfoMode.eDimensionPerPage)
                 exact = true;
-            if ((exact) && (fType != FileType._pdf) && FilesInfo.CanBeMultipage(fType))
+            if ((exact) && (fType != FileType.Pdf) && FilesInfo.CanBeMultipage(fType))
             {
                 if ((verb == FCTaskProc.ITaskProc.EGetInfoMode.ePagesCount) || (verb == FCTaskProc.ITaskProc.EGetInfoMode.eDimensionPerPage))
                 {
@@ -2029,7 +2029,7 @@ namespace TaskLauncher
                     IniFile ini2 = new IniFile();
                     ini2.SetString("Query", "Verb", "ConvertFile");
                     ini2.SetString("Query", "OutFolder", workFolder);
-                    Func.SetFileType(ini2, "Query", "OutFormat", fileInfo, FileType._pdf);
+                    Func.SetFileType(ini2, "Query", "OutFormat", fileInfo, FileType.Pdf);
                     ini2.SetInt("Query", "ExistingFileActions", 0);
 
                     ini2.CopyEntryFrom(ini, "Query", "SrcPwd");
@@ -2040,17 +2040,17 @@ namespace TaskLauncher
 
                     List<string> children1 = new List<string>();
                     ERetcode rc = ConvertFile(ini2, children1, ref s, out var dummy);
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         return rc;
                     }
 
                     if (children1.IsNullOrEmpty())
                     {
-                        return ERetcode.eNotFound;
+                        return ERetcode.rc_ItemNotFound;
                     }
                     path = children1[0];
-                    fType = FileType._pdf;
+                    fType = FileType.Pdf;
                 }
             }
 
@@ -2066,7 +2066,7 @@ namespace TaskLauncher
             }
 
             con.Print($"Processing: {de.sFile}\n");
-            ERetcode rc0 = ERetcode.eError;
+            ERetcode rc0 = ERetcode.rc_Error;
             try
             {
                 rc0 = tpImpl.GetDocInfo(ref de);
@@ -2074,14 +2074,14 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
                 Func.DeleteFolder(workFolder);
             }
 
-            if (rc0 == ERetcode.eOK)
+            if (rc0 == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
 
@@ -2145,7 +2145,7 @@ namespace TaskLauncher
             int result = -1;
             try
             {
-                if (tpImpl.GetDocInfo(ref de) == ERetcode.eOK)
+                if (tpImpl.GetDocInfo(ref de) == ERetcode.rc_Ok)
                 {
                     result = de.saEmbeddedFilesList.Count;
                 }
@@ -2165,7 +2165,7 @@ namespace TaskLauncher
             if (filepath.IsNullOrEmpty())
                 return -1;
 
-            if ((fileInfo.GetFileType(filepath, out FileType fType) == ERetcode.eOK) && (!FilesInfo.CanBeMultipage(fType)))
+            if ((fileInfo.GetFileType(filepath, out FileType fType) == ERetcode.rc_Ok) && (!FilesInfo.CanBeMultipage(fType)))
                 return 1;
 
             int result = -1;
@@ -2173,7 +2173,7 @@ namespace TaskLauncher
             {
                 var di = new FCTaskProc.ITaskProc.GetInfo_DataExchange(null) { nMode = FCTaskProc.ITaskProc.EGetInfoMode.ePagesCount };
                 di.sFile = filepath;
-                if (tpImpl.GetDocInfo(ref di) == ERetcode.eOK)
+                if (tpImpl.GetDocInfo(ref di) == ERetcode.rc_Ok)
                 {
                     result = di.nPages;
                 }
@@ -2191,7 +2191,7 @@ namespace TaskLauncher
             string path = ini.GetString("Query", "Filepath");
             if (path.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
 
             ide = new FCTaskProc.ITaskProc.GetInfo_DataExchange(null) { nMode = FCTaskProc.ITaskProc.EGetInfoMode.eGetMetadata };
@@ -2200,7 +2200,7 @@ namespace TaskLauncher
 
             con.Print($"Get metadata: {path}\n");
 
-            ERetcode rc1 = ERetcode.eError;
+            ERetcode rc1 = ERetcode.rc_Error;
             try
             {
                 rc1 = tpImpl.GetDocInfo(ref ide);
@@ -2208,10 +2208,10 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
 
-            if (rc1 == ERetcode.eOK)
+            if (rc1 == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
             }
@@ -2227,8 +2227,8 @@ namespace TaskLauncher
         internal ERetcode GetFileMetadata(IniFile ini, out List<FileMetadataBase> result, ref string errorDetails)
         {
             result = null;
-            ERetcode rc = GetFileMetadata(ini, out var ide, ref errorDetails);
-            if (rc == ERetcode.eOK)
+            ERetcode rc = GetFileMetadata(ini, out FCTaskProc.ITaskProc.GetInfo_DataExchange ide, ref errorDetails);
+            if (rc == ERetcode.rc_Ok)
             {
                 result = ide.metadataList;
             }
@@ -2243,8 +2243,8 @@ namespace TaskLauncher
         private ERetcode GetFileMetadata(IniFile ini, ref string result, ref string errorDetails)
         {
             bool expandBinaryDataTypes = ini.GetBool("Query", "ExpandBinaryToReadable");
-            ERetcode rc1 = GetFileMetadata(ini, out var ide, ref errorDetails);
-            if (rc1 == ERetcode.eOK)
+            ERetcode rc1 = GetFileMetadata(ini, out FCTaskProc.ITaskProc.GetInfo_DataExchange ide, ref errorDetails);
+            if (rc1 == ERetcode.rc_Ok)
             {
                 ini.Clear();
 
@@ -2320,13 +2320,13 @@ namespace TaskLauncher
             de.jobIniFile = ini;
             if (de.sFile.IsNullOrEmpty())
             {
-                return ERetcode.eInsufficientData;
+                return ERetcode.rc_InvalidParameter;
             }
             // CheckBySign selects detection by content signature instead of by extension.
             de.nMode = ini.GetBool("Query", "CheckBySign") ? FCTaskProc.ITaskProc.EGetInfoMode.eGetFileTypeBySize : FCTaskProc.ITaskProc.EGetInfoMode.eGetFileTypeByExtension;
 
             con.Print($"Processing: {de.sFile}\n");
-            ERetcode rc = ERetcode.eError;
+            ERetcode rc = ERetcode.rc_Error;
             try
             {
                 rc = tpImpl.GetDocInfo(ref de);
@@ -2334,11 +2334,11 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
 
 
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
                 ini.Clear();
@@ -2357,7 +2357,7 @@ namespace TaskLauncher
         }
         private ERetcode GetFtpItemsList(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             List<CFTPItemData> fdl = null;
             try
             {
@@ -2374,7 +2374,7 @@ namespace TaskLauncher
                     bRecurseSubFolders = ftps.recurseSubFolders
                 };
                 rc = tpImpl.GetFTPItemsList(ref req);
-                if (rc != ERetcode.eOK)
+                if (rc != ERetcode.rc_Ok)
                 {
                     return rc;
                 }
@@ -2385,18 +2385,18 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
                 // Runs in finally so that every path, including the early return, reports to the
-                // console. An empty listing counts as eNotFound.
-                if ((rc == ERetcode.eOK) && (fdl.IsNullOrEmpty()))
+                // console. An empty listing counts as rc_ItemNotFound.
+                if ((rc == ERetcode.rc_Ok) && (fdl.IsNullOrEmpty()))
                 {
-                    rc = ERetcode.eNotFound;
+                    rc = ERetcode.rc_ItemNotFound;
                 }
 
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     con.Ok($"Ok\n");
                     ini.Clear();
@@ -2414,7 +2414,7 @@ namespace TaskLauncher
         }
         private ERetcode GetFtpFiles(IniFile ini, ref string result, ref string errorDetails)
         {
-            ERetcode rc = ERetcode.eNoData;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             List<CFileData> fdl = null;
             try
             {
@@ -2459,7 +2459,7 @@ namespace TaskLauncher
                         };
                 }
                 rc = tpImpl.GetFTPItems(ref de);
-                if (rc != ERetcode.eOK)
+                if (rc != ERetcode.rc_Ok)
                 {
                     return rc;
                 }
@@ -2470,16 +2470,16 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex.Message;
-                return ERetcode.eFault;
+                return ERetcode.rc_InternalError;
             }
             finally
             {
-                if ((rc == ERetcode.eOK) && (fdl.IsNullOrEmpty()))
+                if ((rc == ERetcode.rc_Ok) && (fdl.IsNullOrEmpty()))
                 {
-                    rc = ERetcode.eNotFound;
+                    rc = ERetcode.rc_ItemNotFound;
                 }
 
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     con.Ok($"Ok\n");
                     ini.Clear();
@@ -2536,7 +2536,7 @@ namespace TaskLauncher
                 NativeMethods.ShowWindow(this.GetWindowHandle(), NativeMethods.SW_RESTORE);
             }
         }
-        private void HideApp()
+        internal void HideApp()
         {
             ShowInTaskbar = false;
             ShowActivated = false;
@@ -2640,30 +2640,30 @@ namespace TaskLauncher
                 string arcFilepath = ini.GetString("Query", "Filepath");
                 if (arcFilepath.IsNullOrEmpty())
                 {
-                    return ERetcode.eInsufficientData_Or_IllegalValue;
+                    return ERetcode.rc_InvalidParameter;
                 }
                 if (!Func.FileExists(arcFilepath))
                 {
-                    return ERetcode.eFileNotFound;
+                    return ERetcode.rc_FileNotFound;
                 }
                 mw.fileInfo.GetFileType(arcFilepath, out FileType dft);
-                // eArchiveNotSupported marks input that has nothing to extract. Callers treat it
+                // rc_FileFormatNotSupported marks input that has nothing to extract. Callers treat it
                 // as success.
-                if ((dft == FileType.eUnknown) || (!FilesInfo.IsArchive(dft) && !FilesInfo.CanHasAttachments(dft)))
+                if ((dft == FileType.Unknown) || (!FilesInfo.IsArchive(dft) && !FilesInfo.CanHasAttachments(dft)))
                 {
-                    return ERetcode.eArchiveNotSupported;
+                    return ERetcode.rc_FileFormatNotSupported;
                 }
                 
                 string outFolder = ini.GetString("Query", "OutFolder");
                 if (outFolder.IsNullOrEmpty())
                 {
-                    return ERetcode.eInsufficientData_Or_IllegalValue;
+                    return ERetcode.rc_InvalidParameter;
                 }
                 if (!Func.CreateFolder(outFolder))
                 {
-                    return ERetcode.eCantCreateFolder;
+                    return ERetcode.rc_CantCreateOutputFolder;
                 }
-                sortAttachments = (SortAttachments)ini.GetInt("Query", "SortAttachments", (int)SortAttachments.eByLength);
+                sortAttachments = (SortAttachments)ini.GetInt("Query", "SortAttachments", (int)SortAttachments.Size);
 
                 Archive.ExtractFilesParam param = new Archive.ExtractFilesParam()
                 {
@@ -2683,11 +2683,11 @@ namespace TaskLauncher
                     string f = LongPath.Combine(outFolder, LongPath.GetFileName(arcFilepath));
                     if (!Func.CopyFile(arcFilepath, f, Func.CopyFileMode.eNoReadOnlyFile))
                     {
-                        return ERetcode.eCantCreateFile;
+                        return ERetcode.rc_FileIOError;
                     }
                     Archive.Entry file = new Archive.Entry() { path = f };
                     rc = RecursiveExtractContent(file, param);
-                    if (rc == ERetcode.eOK)
+                    if (rc == ERetcode.rc_Ok)
                     {
                         extractedFiles = file.extra;
                     }
@@ -2698,13 +2698,13 @@ namespace TaskLauncher
                 }
 
                 // When nothing was extracted, the output folder is removed. A success with nothing
-                // extracted is reported as eArchiveNotSupported.
+                // extracted is reported as rc_FileFormatNotSupported.
                 if ((extractedFiles.IsNullOrEmpty()))
                 {
                     Func.DeleteFolder(outFolder);
-                    if (rc == ERetcode.eOK)
+                    if (rc == ERetcode.rc_Ok)
                     {
-                        rc = ERetcode.eArchiveNotSupported;
+                        rc = ERetcode.rc_FileFormatNotSupported;
                     }
                 }
 
@@ -2712,13 +2712,13 @@ namespace TaskLauncher
             }
             private ERetcode RecursiveExtractContent(Archive.Entry file, Archive.ExtractFilesParam param)
             {
-                ERetcode rc = ERetcode.eOK;
+                ERetcode rc = ERetcode.rc_Ok;
 
                 mw.fileInfo.GetFileType(file.path, out FileType dft);
                 if (FilesInfo.CanHasAttachments(dft))
                 {
                     rc = ExtractAttachments(file.path, LongPath.GetDirectoryName(file.path), dft, out List<Archive.Entry> filesList, param);
-                    if ((rc != ERetcode.eOK) || (filesList == null))
+                    if ((rc != ERetcode.rc_Ok) || (filesList == null))
                     {
                         return rc;
                     }
@@ -2735,7 +2735,7 @@ namespace TaskLauncher
                         if (FilesInfo.IsArchive(dft2))
                         {
                             rc = Archive.ExtractFilesByMaskTo(it.path, LongPath.GetDirectoryName(it.path), out var filesList2, param);
-                            if (rc != ERetcode.eOK)
+                            if (rc != ERetcode.rc_Ok)
                             {
                                 return rc;
                             }
@@ -2754,7 +2754,7 @@ namespace TaskLauncher
                             }
 
                             rc = RecursiveExtractContent(it, param);
-                            if (rc != ERetcode.eOK)
+                            if (rc != ERetcode.rc_Ok)
                             {
                                 return rc;
                             }
@@ -2806,28 +2806,28 @@ namespace TaskLauncher
             private ERetcode ExtractAttachments(string filepath, string outFolder, FileType srcf, out List<Archive.Entry> filesList, Archive.ExtractFilesParam param)
             {
                 filesList = null;
-                ERetcode rc = ERetcode.eNoData;
+                ERetcode rc = ERetcode.rc_UndefinedError;
                 try
                 {
                     FCTaskProc.ITaskProc.EHelperID hid;
                     switch (srcf)
                     {
-                        case FileType._pdf:
+                        case FileType.Pdf:
                             hid = FCTaskProc.ITaskProc.EHelperID.eCollector;
                             break;
-                        case FileType._doc:
-                        case FileType._docx:
+                        case FileType.Doc:
+                        case FileType.DocX:
                             hid = FCTaskProc.ITaskProc.EHelperID.eSN_ExtractEmbeddedFilesFromWord;
                             break;
-                        case FileType._html:
-                        case FileType._mht:
+                        case FileType.Html:
+                        case FileType.Mht:
                             hid = FCTaskProc.ITaskProc.EHelperID.eRW_ExtractEmbeddedFilesFromHtml;
                             break;
-                        case FileType._msg:
+                        case FileType.Msg:
                             hid = FCTaskProc.ITaskProc.EHelperID.eRW_ExtractEmbeddedFilesFromMSG;
                             break;
                         default:
-                            return ERetcode.eNotSupported;
+                            return ERetcode.rc_InvalidOperation;
                     }
 
                     var de = new FCTaskProc.ITaskProc.Extract_DataExchange(null);
@@ -2845,7 +2845,7 @@ namespace TaskLauncher
                     rc = mw.tpImpl.ExtractEmbeddedFiles(ref de);
                     log.AppendFromTPHelperLog(rc);
 
-                    if (rc == ERetcode.eOK)
+                    if (rc == ERetcode.rc_Ok)
                     {
                         if (de.saExtractedFilesList.IsNullOrEmpty())
                         {
@@ -2868,7 +2868,7 @@ namespace TaskLauncher
                 catch (Exception ex)
                 {
                     log.Error($"Extract error: \"{ex}\"\n");
-                    rc = ERetcode.eExtractError;
+                    rc = ERetcode.rc_BadDocumentFile;
                 }
                 return rc;
             }
@@ -2905,8 +2905,8 @@ namespace TaskLauncher
             internal TPLog()
             {
                 WriteMLFormatHeaders = false;
-                Loc = FileLogger.Location.eTemp;
-                DupFilenameMode = FileLogger.DuplicateFilenameMode.eSkip;
+                Loc = FileLogger.Location.tempFolder;
+                DupFilenameMode = FileLogger.DuplicateFilenameMode.AppendToExistingLog;
             }
             internal bool Setup(out string errorDetails)
             {
@@ -2922,7 +2922,7 @@ namespace TaskLauncher
             /// </summary>
             internal bool AppendFromTPHelperLog_IfVerbose(ERetcode rc)
             {
-                if (VerbosityLevel < IXLogger.Verbosity.eDebug)
+                if (VerbosityLevel < IXLogger.Verbosity.Verbose)
                 {
                     return true;
                 }
@@ -2940,16 +2940,16 @@ namespace TaskLauncher
                     if (result = XmlLogger.ReadXmlLogBody(HelperLogPath, out string body, out string hdrs))
                     {
                         string s = string.Concat(titleText, " From: \"", HelperLogPath.ShortenPathUsingMacros(), "\"");
-                        var r = RedirectOutputTo(NewRec(s, (rc == ERetcode.eOK) ? "exo" : "exe"));
+                        var r = RedirectOutputTo(NewRec(s, (rc == ERetcode.rc_Ok) ? "exo" : "exe"));
                         r.AddRaw(body);
-                        TryRestoreOutput(r, andClose: true);
+                        TryRestoreOutput(r, write: true);
                         if (mw?.standalone == true)
                         {
                             try
                             {
-                                body = StringExt.ReplaceBetween(body, '<', '>', "");
-                                if (rc == ERetcode.eOK) mw?.con.Print(body + "\n", fg: 0xFFEEFFEE);
-                                else mw?.con.Print(body + "\n", fg: 0xFFFFEEEE);
+                                body = StringExtensions.ReplaceBetween(body, '<', '>', "");
+                                if (rc == ERetcode.rc_Ok) mw?.con.Print(body + "\n", fore: 0xFFEEFFEE);
+                                else mw?.con.Print(body + "\n", fore: 0xFFFFEEEE);
                             }
                             catch { ; }
                         }
@@ -3103,20 +3103,20 @@ namespace TaskLauncher
             try
             {
                 var r = log.RedirectOutputTo(log.NewRec_Fatal("TL.An unhandled exception occurred. TaskLauncher crashed"));
-                log.AppendFromTPHelperLog(ERetcode.eError, "TP Crash log:");
+                log.AppendFromTPHelperLog(ERetcode.rc_Error, "TP Crash log:");
                 if (args.ExceptionObject is Exception e1)
                 {
                     log?.Error(e1.ToString());
                 }
-                log.TryRestoreOutput(r, andClose:true);
+                log.TryRestoreOutput(r, write:true);
 
-                // Tries to give the host a final eFault reply before the process dies, so it does
+                // Tries to give the host a final rc_InternalError reply before the process dies, so it does
                 // not wait forever.
                 if (!standalone)
                 {
                     IniFile ini = new IniFile();
-                    ini.SetInt("Result", "Retcode", (int)ERetcode.eFault);
-                    SendResultToOwner(ini.ToString(), ERetcode.eFault, true);
+                    ini.SetInt("Result", "Retcode", (int)ERetcode.rc_InternalError);
+                    SendResultToOwner(ini.ToString(), ERetcode.rc_InternalError, true);
                 }
             }
             catch
@@ -3133,7 +3133,7 @@ namespace TaskLauncher
         /// </summary>
         private ERetcode RunJob(string job, out string p_errorDetails)
         {
-            ERetcode rc = ERetcode.eExtError;
+            ERetcode rc = ERetcode.rc_UndefinedError;
             string result = "";
             string errorDetails = "";
             string debugMsg = "";
@@ -3144,7 +3144,7 @@ namespace TaskLauncher
             catch (Exception ex)
             {
                 errorDetails += "\n" + ex;
-                rc = ERetcode.eExtError;
+                rc = ERetcode.rc_UndefinedError;
             }
             finally
             {
@@ -3166,13 +3166,13 @@ namespace TaskLauncher
                         }
                         result = o.ToString();
                     }
-                    else if (rc != ERetcode.eOK && !errorDetails.IsNullOrEmpty())
+                    else if (rc != ERetcode.rc_Ok && !errorDetails.IsNullOrEmpty())
                     {
                         IniFile o = IniFile.FromString(result) ?? new IniFile();
                         if (o.EntryExists("Result", "ErrorDetails"))
                         {
-                            var prev = o.GetBlob("Result", "ErrorDetails")?.ToUnicodeString() ?? "";
-                            o.SetBlob("Result", "ErrorDetails", StringExt.ToUtf16ByteArray(prev + "\n" + errorDetails));
+                            var prev = o.GetBlob("Result", "ErrorDetails")?.ToUnicodeString("") ?? "";
+                            o.SetBlob("Result", "ErrorDetails", StringExtensions.ToUtf16ByteArray(prev + "\n" + errorDetails));
                         }
                         else
                         {
@@ -3246,7 +3246,7 @@ namespace TaskLauncher
         /// Progress callback from the engine. Returning false asks the engine to abort, which
         /// happens once the window is closing. With the console visible, progress is drawn locally
         /// and the host is not notified. Otherwise, when hosted, a [Callback] block is sent as a
-        /// non-final reply with eCallback.
+        /// non-final reply with rc_NoErr_CallbackData.
         /// </summary>
         private bool CallbackImpl(ref FCTaskProc.ITaskProc.CDataCallback cbData)
         {
@@ -3306,14 +3306,14 @@ namespace TaskLauncher
                         ini.SetFloat("Callback", "Pos", 0m);
                         break;
                 }
-                SendResultToOwner(ini.ToString(), ERetcode.eCallback, false);
+                SendResultToOwner(ini.ToString(), ERetcode.rc_NoErr_CallbackData, false);
             }
 
             // Read again because terminating can become true while the reply is being sent.
             return !terminating;
         }
         /// <summary>
-        /// Creates and configures the engine once per process. Later calls return eOK at once
+        /// Creates and configures the engine once per process. Later calls return rc_Ok at once
         /// because tpImpl is already set. Settings come from the [Settings] section of the first
         /// job, or from the built-in string in standalone mode. `stage` records the step that
         /// failed, for errorDetails.
@@ -3355,7 +3355,7 @@ namespace TaskLauncher
                     }
                     // With a settings ini the default verbosity is eInfo. Only a null ini gives
                     // eDebug.
-                    log.VerbosityLevel = ini?.GetEnum<IXLogger.Verbosity>("Settings", "LogVerbosity", IXLogger.Verbosity.eInfo) ?? IXLogger.Verbosity.eDebug;
+                    log.VerbosityLevel = ini?.GetEnum<IXLogger.Verbosity>("Settings", "LogVerbosity", IXLogger.Verbosity.Regular) ?? IXLogger.Verbosity.Verbose;
 
                     CGlobalSettings gs = new CGlobalSettings()
                     {
@@ -3380,7 +3380,7 @@ namespace TaskLauncher
                     tpImpl = new CTaskProc();
                     stage = "Init() CTaskProc";
                     tpImpl.Init(gs);
-                    tpImpl.LoadingSettings.SetValue("PCL.GhostPCLPath", appInfo.GetAppInfo(AppId.eAid_GhostPCL)?.exePath);
+                    tpImpl.LoadingSettings.SetValue("PCL.GhostPCLPath", appInfo.GetAppInfo(AppId.GhostPCL)?.exePath);
 
                     stage = "Get settings part2";
                     if (ini?.GetBool("Settings", "TryUseSHXFonts", true) ?? true)
@@ -3403,7 +3403,7 @@ namespace TaskLauncher
                         tpImpl.LoadingSettings.SetValue("CAD.FontsFolders", null);
                     }
                     tpImpl.LoadingSettings.SetValue("CAD.IVHelperPath", LongPath.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\IVHelper.exe");
-                    tpImpl.LoadingSettings.SetValue("KOMPAS.ExecutablePath", appInfo.GetAppInfo(AppId.eAid_KOMPAS)?.exePath);
+                    tpImpl.LoadingSettings.SetValue("KOMPAS.ExecutablePath", appInfo.GetAppInfo(AppId.KOMPAS)?.exePath);
                     tpImpl.LoadingSettings.SetValue("CAD.DRHelperPath", LongPath.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DRHelper.exe");
 
                     stage = "PostSetup";
@@ -3419,17 +3419,17 @@ namespace TaskLauncher
                     log.Trace("TL.Started=" + app.tm1.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.tm2.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.tm3.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                     // Moves whatever the engine wrote while initializing into our log, and clears
                     // its log file.
-                    log.AppendFromTPHelperLog(ERetcode.eOK, "TL.TaskProc initialized! ");
+                    log.AppendFromTPHelperLog(ERetcode.rc_Ok, "TL.TaskProc initialized! ");
                 }
                 catch (Exception ex)
                 {
                     errorDetails += "\n" + stage + ": " + ex.ToString() + "\n";
                     errorDetails += "TL.Started=" + app.tm1.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.tm2.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.tm3.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     con.Error(errorDetails + "\n");
-                    return ERetcode.eFault;
+                    return ERetcode.rc_InternalError;
                 }
             }
-            return ERetcode.eOK;
+            return ERetcode.rc_Ok;
         }
         private int InchToHundredthsOfInchI(decimal inches)
         {
@@ -3467,7 +3467,7 @@ namespace TaskLauncher
             decimal bottom = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 25, 2);
             decimal left = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 20, 3);
             tpImpl.LoadingSettings.SetValue("CAD.PageMargins", new CPageMargins(top, right, bottom, left));
-            AppsInfo.AppItemInfo ai = appInfo.GetAppInfo(FCTaskProc.ITaskProc.EAppID.eAid_eDrawingsPro);
+            AppsInfo.AppItemInfo ai = appInfo.GetAppInfo(AppId.EDrawings);
             if ((ai != null) && (!ai.fullname.IsNullOrEmpty()))
             {
                 string s = (ai.x64) ? $"{LongPath.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\ed64\\{ai.fullname}\\eDrawingsX64Helper.exe" : $"{LongPath.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\ed32\\eDrawingsX32Helper.exe";
@@ -3511,7 +3511,7 @@ namespace TaskLauncher
             tpImpl.LoadingSettings.SetValue("XLS.WorksheetNames", ini.GetStringList("LoadingSettings", "XLS.WorksheetNames", new List<string>() { "*all*" }));
             tpImpl.LoadingSettings.SetValue("XLS.SplitWorksheets", ini.GetBool("LoadingSettings", "XLS.SplitWorksheets", false));
             tpImpl.LoadingSettings.SetValue("XLS.HideMainWnd", ini.GetBool("LoadingSettings", "XLS.HideMainWnd", true));
-            tpImpl.LoadingSettings.SetValue("XLS.ExportScaleMode", (Utils.ScaleMode)ini.GetInt("LoadingSettings", "XLS.ExportScaleMode", (int)Utils.ScaleMode.sm_ByPaperSize));
+            tpImpl.LoadingSettings.SetValue("XLS.ExportScaleMode", (Utils.ScaleMode)ini.GetInt("LoadingSettings", "XLS.ExportScaleMode", (int)Utils.ScaleMode.Fit));
             tpImpl.LoadingSettings.SetValue("XLS.ExportZoomPercent", ini.GetInt("LoadingSettings", "XLS.ExportZoomPercent", 100));
             tpImpl.LoadingSettings.SetValue("XLS.PrintHeadings", ini.GetBool("LoadingSettings", "XLS.PrintHeadings", false));
             tpImpl.LoadingSettings.SetValue("XLS.PrintComments", (FCTaskProc.Constants.XlPrintLocation)ini.GetInt("LoadingSettings", "XLS.PrintComments", (int)FCTaskProc.Constants.XlPrintLocation.xlPrintSheetEnd));
@@ -3533,7 +3533,7 @@ namespace TaskLauncher
 
             tpImpl.LoadingSettings.SetValue("MSG.DateCulture", ini.GetString("LoadingSettings", "MSG.DateCulture"));
 
-            tpImpl.LoadingSettings.SetValue("RasterImageHelperId", (RasterImageHelperId)ini.GetInt("LoadingSettings", "RasterImageHelperId", (int)RasterImageHelperId.BestQuality));
+            tpImpl.LoadingSettings.SetValue("RasterImageHelperId", (RasterImageHelperId)ini.GetInt("LoadingSettings", "RasterImageHelperId", (int)RasterImageHelperId.GDIPlus));
             tpImpl.LoadingSettings.SetValue("RebexMHT2PDFHelper", (FCTaskProc.ITaskProc.EHelperID)ini.GetInt("LoadingSettings", "RebexMHT2PDFHelperId", (int)FCTaskProc.ITaskProc.EHelperID.eRebexMHT2PDF));
 
             enableCustomScripts = ini.GetBool("LoadingSettings", "EnableCustomScripts", true);
@@ -3566,7 +3566,7 @@ namespace TaskLauncher
         /// Parses one job and dispatches it. The first job only initializes the engine and returns,
         /// even if it also contains a Query. Sections are applied in this order: LoadingSettings,
         /// ConvertSettings, Interface, then Query. After the job, memory growth and the job count
-        /// may turn the return code into eReloadTL, asking the host to restart this process.
+        /// may turn the return code into rc_PluginRestartRequest, asking the host to restart this process.
         /// </summary>
         private ERetcode Call_TaskProcessor(string job, ref string result, ref string errorDetails, ref string debugMsg)
         {
@@ -3574,7 +3574,7 @@ namespace TaskLauncher
             // Standalone scripts get a leading BOM added before they reach this point.
             if (!ini.LoadFromString(job))
             {
-                return ERetcode.eInsufficientData_Or_IllegalValue;
+                return ERetcode.rc_InvalidParameter;
             }
 
             if (tpImpl == null)
@@ -3594,7 +3594,7 @@ namespace TaskLauncher
             }
 
             // Counts the non-Query sections applied. A job with only settings or Interface then
-            // succeeds instead of reporting eNotSupported for its empty Verb.
+            // succeeds instead of reporting rc_InvalidOperation for its empty Verb.
             int n2 = 0;
             if (ini.SectionExists("LoadingSettings"))
             {
@@ -3613,7 +3613,7 @@ namespace TaskLauncher
             if (!log.Setup(out serr))
             {
                 errorDetails += serr;
-                return ERetcode.eCantCreateFile;
+                return ERetcode.rc_FileIOError;
             }
             if (ini.SectionExists("Interface"))
             {
@@ -3664,12 +3664,12 @@ namespace TaskLauncher
             // from an archive, then a copy with a known extension. The order matters because the
             // extension check has to see the extracted file.
             ERetcode rc = TryExtractFileFromArchive();
-            if (rc != ERetcode.eOK)
+            if (rc != ERetcode.rc_Ok)
             {
                 return rc;
             }
             rc = HandleAdditionalExt();
-            if (rc != ERetcode.eOK)
+            if (rc != ERetcode.rc_Ok)
             {
                 return rc;
             }
@@ -3734,12 +3734,12 @@ namespace TaskLauncher
                                 rc = AddWatermark(jobIni, ini, dummy, ref errorDetails);
                                 break;
                             default:
-                                rc = ERetcode.eInsufficientData;
+                                rc = ERetcode.rc_InvalidParameter;
                                 con.Warning($"Illegal job item: {it}\n");
                                 break;
                         }
 
-                        if (rc != ERetcode.eOK)
+                        if (rc != ERetcode.rc_Ok)
                         {
                             break;
                         }
@@ -3748,13 +3748,13 @@ namespace TaskLauncher
                         // can fan out into many.
                         mainFiles = dummy;
                     }
-                    if (rc != ERetcode.eOK)
+                    if (rc != ERetcode.rc_Ok)
                     {
                         break;
                     }
                 }
 
-                if (rc == ERetcode.eOK)
+                if (rc == ERetcode.rc_Ok)
                 {
                     result = GetOutFilesAsString_IfSuccess(mainFiles);
                     if (ini.GetBool("Query", "GetDetailedInfo") && (!extractedFilesList.IsNullOrEmpty()))
@@ -3851,12 +3851,12 @@ namespace TaskLauncher
                         rc = PyScript(ini, ref result, ref errorDetails);
                         break;
                     case "Restart":
-                        rc = ERetcode.eReloadTL;
+                        rc = ERetcode.rc_PluginRestartRequest;
                         break;
                     default:
                         // An unknown or missing Verb only counts as success when some settings or
                         // Interface section was applied.
-                        rc = (n2 > 0) ? ERetcode.eOK : ERetcode.eNotSupported;
+                        rc = (n2 > 0) ? ERetcode.rc_Ok : ERetcode.rc_InvalidOperation;
                         break;
                 }
             }
@@ -3873,10 +3873,10 @@ namespace TaskLauncher
                 var archiveFile = ini.GetString("Query", "Archive");
                 if (archiveFile.IsNullOrEmpty())
                 {
-                    return ERetcode.eOK;
+                    return ERetcode.rc_Ok;
                 }
 
-                ERetcode arcRc = ERetcode.eOK;
+                ERetcode arcRc = ERetcode.rc_Ok;
                 List<string> tempFolders = null;
                 try
                 {
@@ -3904,7 +3904,7 @@ namespace TaskLauncher
                             // The folder is recorded before the return code is checked, so a
                             // partly failed extraction is still cleaned up.
                             tempFolders.Add(LongPath.GetDirectoryName(newEntry));
-                            if (arcRc != ERetcode.eOK)
+                            if (arcRc != ERetcode.rc_Ok)
                             {
                                 return arcRc;
                             }
@@ -3920,14 +3920,14 @@ namespace TaskLauncher
                     {
                         AddToGarbage(LongPath.GetDirectoryName(outFile));
                     }
-                    if (arcRc == ERetcode.eOK)
+                    if (arcRc == ERetcode.rc_Ok)
                     {
                         ini.SetString("Query", "Filepath", outFile);
                     }
                 }
                 catch
                 {
-                    arcRc = ERetcode.eCantCreateFile;
+                    arcRc = ERetcode.rc_FileIOError;
                 }
                 finally
                 {
@@ -3944,7 +3944,7 @@ namespace TaskLauncher
             {
                 if (ini.GetBool("Query", "DisableAdditionalExts"))
                 {
-                    return ERetcode.eOK;
+                    return ERetcode.rc_Ok;
                 }
                 var f = ini.GetString("Query", "Filepath");
                 if (!f.IsNullOrEmpty())
@@ -3957,26 +3957,26 @@ namespace TaskLauncher
                         dt = LongPath.Combine(dt, LongPath.GetFileName(f) + "." + additionalExts[ext]);
                         if (!Func.CopyFile(f, dt, Func.CopyFileMode.eNoReadOnlyFile))
                         {
-                            return ERetcode.eCantCopyFile;
+                            return ERetcode.rc_FileIOError;
                         }
                         ini.SetString("Query", "Filepath", dt);
                     }
                     else
                     {
-                        if ((fileInfo.GetFileType(ext, out FileType ft) != ERetcode.eOK) && (fileInfo.GetFileType(f, out ft, true) == ERetcode.eOK))
+                        if ((fileInfo.GetFileType(ext, out FileType ft) != ERetcode.rc_Ok) && (fileInfo.GetFileType(f, out ft, true) == ERetcode.rc_Ok))
                         {
                             var dt = Func.GetUniqueFolder(tempFolderPath, "defext");
                             AddToGarbage(dt);
                             dt = LongPath.Combine(dt, LongPath.GetFileName(f) + "." + $"{ft}");
                             if (!Func.CopyFile(f, dt, Func.CopyFileMode.eNoReadOnlyFile))
                             {
-                                return ERetcode.eCantCopyFile;
+                                return ERetcode.rc_FileIOError;
                             }
                             ini.SetString("Query", "Filepath", dt);
                         }
                     }
                 }
-                return ERetcode.eOK;
+                return ERetcode.rc_Ok;
             }
 
             // Two collections with finalizers run in between, so objects released by finalizers
@@ -3986,7 +3986,7 @@ namespace TaskLauncher
             GC.WaitForPendingFinalizers();
             GC.Collect();
             long pm = GetProcessMemory() - processMemory0;
-            // Growth beyond the limit makes the reply eReloadTL. The real code of this job is kept
+            // Growth beyond the limit makes the reply rc_PluginRestartRequest. The real code of this job is kept
             // in Result.Retcode, so the host gets the outcome and the restart request together.
             if (pm > leaksLimit)
             {
@@ -3999,7 +3999,7 @@ namespace TaskLauncher
                 o.SetInt("Result", "Retcode", (int)rc);
                 result = o.ToString();
 
-                rc = ERetcode.eReloadTL;
+                rc = ERetcode.rc_PluginRestartRequest;
             }
             else if (pm > 0)
             {
@@ -4019,7 +4019,7 @@ namespace TaskLauncher
                 o.SetInt("Result", "Retcode", (int)rc);
                 result = o.ToString();
 
-                rc = ERetcode.eReloadTL;
+                rc = ERetcode.rc_PluginRestartRequest;
             }
 
             return rc;
@@ -4032,7 +4032,7 @@ namespace TaskLauncher
         internal string GetOutFilesAsString_IfSuccess(List<string> commonOutFilesList)
         {
             IniFile ini = new IniFile();
-            ini.SetInt("Result", "Retcode", (int)ERetcode.eOK);
+            ini.SetInt("Result", "Retcode", (int)ERetcode.rc_Ok);
 
             ini.SetInt("Result", "Files", commonOutFilesList.Count);
             for (int i = 0; i < commonOutFilesList.Count; i++)
@@ -4097,7 +4097,7 @@ namespace TaskLauncher
             ini.SetString("Query", "OutFolder", dt);
 
             ERetcode rc = GetWebFile(ini, ref result, ref errorDetails);
-            if (rc == ERetcode.eOK)
+            if (rc == ERetcode.rc_Ok)
             {
                 string xml = File.ReadAllText($@"{dt}/randomu.html");
 
@@ -4119,12 +4119,12 @@ namespace TaskLauncher
         }
 
         /// <summary>
-        /// All helper ids except eNone and those in disabledHelpers.
+        /// All helper ids except Unknown and those in disabledHelpers.
         /// </summary>
         internal List<FCTaskProc.ITaskProc.EHelperID> GetEnabledHelperIdList()
         {
             return ((FCTaskProc.ITaskProc.EHelperID[])Enum.GetValues(typeof(FCTaskProc.ITaskProc.EHelperID)))
-                                    .Where(x => (x != FCTaskProc.ITaskProc.EHelperID.eNone) && (!disabledHelpers.Contains(x))).ToList();
+                                    .Where(x => (x != FCTaskProc.ITaskProc.EHelperID.Unknown) && (!disabledHelpers.Contains(x))).ToList();
         }
     }
 }

@@ -52,7 +52,7 @@ namespace TaskLauncher
 
 						// Only helpers that report the PRINT procedure with installed apps
 						// contribute. srcFilesList may be null, which counts as no formats.
-						if (mw.tpImpl.GetHelperInfo(hid, ref hi) == ERetCode.SUCCESS)
+						if (mw.tpImpl.GetHelperInfo(hid, ref hi) == ERetCode.eOK)
 						{
 							foreach (FileType ft in Enum.GetValues(typeof(FileType)))
 							{
@@ -70,8 +70,8 @@ namespace TaskLauncher
 					// Add dstFormat PDF for all other formats
 					foreach (FileType ft in Enum.GetValues(typeof(FileType)))
 					{
-						if (ft != FileType.ERF_PDF &&
-							mw.CanConvert(ft, FileType.ERF_PDF))
+						if (ft != FileType.Pdf &&
+							mw.CanConvert(ft, FileType.Pdf))
 						{
 							if (!_formatsAndHelpers.ContainsKey(ft))
 								_formatsAndHelpers[ft] = new HelperList();
@@ -89,10 +89,10 @@ namespace TaskLauncher
 							var ft = kvpFilesAndHelpers.Key;
 							switch (ft)
 							{
-								case FileType.ERF_TXT:
-								case FileType.ERF_LOG:
-								case FileType.ERF_RTF:
-								case FileType.ERF_ODT:
+								case FileType.Text:
+								case FileType.Log:
+								case FileType.Rtf:
+								case FileType.Odt:
 									OrderByPriority(helpers,
 										HelperId.A_Notepad,
 										HelperId.Fcsm,
@@ -100,9 +100,9 @@ namespace TaskLauncher
 										HelperId.IF_PdfConverter,
 										HelperId.IF_PrintTextWatermark);
 									break;
-								case FileType.ERF_XLS:
-								case FileType.ERF_XLSX:
-								case FileType.ERF_ODS:
+								case FileType.Xls:
+								case FileType.Xlsx:
+								case FileType.Ods:
 									OrderByPriority(helpers,
 										HelperId.Tf3V2,
 										HelperId.Fcsm,
@@ -110,8 +110,8 @@ namespace TaskLauncher
 										HelperId.Ole,
 										HelperId.Excel);
 									break;
-								case FileType.ERF_DOC:
-								case FileType.ERF_DOCX:
+								case FileType.Doc:
+								case FileType.DocX:
                                     OrderByPriority(helpers,
                                         HelperId.Tf3V2,
                                         HelperId.Fcsm,
@@ -119,7 +119,7 @@ namespace TaskLauncher
 										HelperId.Ole,
                                         HelperId.IF_PdfConverter);
                                     break;
-								case FileType.ERF_PDF:
+								case FileType.Pdf:
 									OrderByPriority(helpers,
 										HelperId.IF_PrintTextWatermark,
 										HelperId.Fcsm,
@@ -127,15 +127,15 @@ namespace TaskLauncher
 										HelperId.IF_PdfConverter,
 										HelperId.A_Notepad);
 									break;
-								case FileType.ERF_VSD:
-								case FileType.ERF_VSDX:
+								case FileType.Vsd:
+								case FileType.Vsdx:
 									OrderByPriority(helpers,
 										HelperId.Fcsm,
 										HelperId.Oss,
 										HelperId.Visio);
 									break;
-								case FileType.ERF_MPP:
-								case FileType.ERF_MPT:
+								case FileType.Mpp:
+								case FileType.Mpt:
 									OrderByPriority(helpers,
 										HelperId.Fcsm,
 										HelperId.Oss,
@@ -177,21 +177,21 @@ namespace TaskLauncher
             printCoverPage = ini.GetBool("Query", "PrintCoverPage", false);
 			coverPageTemplate = printCoverPage ? ini.GetBlob("Query", "CoverPageTemplate")?.ToUnicodeString("") : null;
 
-			var printAttachments = (Utils.PrintAttachments)ini.GetInt("Query", "PrintAttachments", (int)Utils.PrintAttachments.LastlyEmbedded);
+			var printAttachments = (Utils.PrintAttachments)ini.GetInt("Query", "PrintAttachments", (int)Utils.PrintAttachments.AfterMainDocument);
 			bool bPrintServicePagesOnly = ini.GetBool("Query", "PrintServicePagesOnly", false);
 			// A service-pages-only run prints just cover pages, so attachments are forced off.
 			if (bPrintServicePagesOnly) // bPrintServicePagesOnly --> no print attachments
-				printAttachments = PrintAttachments.None;
+				printAttachments = PrintAttachments.Ignore;
 
 			copies = ini.GetInt("Query", "Copies", 1);
 			cpm = (CoverPageMode)ini.GetInt("Query", "CoverPageMode", 0);
 			// Per-copy cover pages make sense only with several copies and a real template.
 			// Otherwise this mode falls back to disabled, so the file prints once with its own
 			// copy count.
-			if (cpm == CoverPageMode.CPM_AfterEveryCopy)
+			if (cpm == CoverPageMode.CoverForEachCopy)
 			{
 				if (copies == 1 || !printCoverPage || coverPageTemplate.IsNullOrEmpty())
-					cpm = CoverPageMode.CPM_CoverPageDisabled;
+					cpm = CoverPageMode.OneCoverForAllCopies;
 			}
 
 			string filepath = ini.GetString("Query", "Filepath", "");
@@ -202,30 +202,30 @@ namespace TaskLauncher
 			originalIni = ini.Clone();
 			var stat = new List<Tuple<string, FileType, int>>();
 			int attCount = 0;
-			Utils.ERetcode rc = Utils.ERetcode.FAILED;
+			Utils.ERetcode rc = Utils.ERetcode.rc_Error;
 
-			if (printAttachments == Utils.PrintAttachments.FirstlyEmbedded ||
-				printAttachments == Utils.PrintAttachments.OnlyEmbedded)
+			if (printAttachments == Utils.PrintAttachments.BeforeMainDocument ||
+				printAttachments == Utils.PrintAttachments.PrintOnlyAttachments)
 			{
 				rc = TryPrintAttachments(ini, stat, ref errorDetails, out attCount);
 
-				if (rc != Utils.ERetcode.SUCCESS)
+				if (rc != Utils.ERetcode.rc_Ok)
 					return rc;
 
 				ini = originalIni.Clone();
 			}
 
-			if (printAttachments == Utils.PrintAttachments.OnlyEmbedded)
+			if (printAttachments == Utils.PrintAttachments.PrintOnlyAttachments)
 			{	
 				// With OnlyEmbedded and a file that has no attachments, the job reports that there
 				// was nothing to print rather than success.
 				if (attCount == 0)
-					return Utils.ERetcode.NO_TASKS_TO_PROC;
+					return Utils.ERetcode.rc_FileListIsEmpty;
 				else 
 					return rc;
 			}
 
-			if (printCoverPage && cpm == CoverPageMode.CPM_AfterEveryCopy)
+			if (printCoverPage && cpm == CoverPageMode.CoverForEachCopy)
 			{
 				// Each loop pass prints one cover page and then one copy, so the engine is told to
 				// print one copy. The full count is restored after the loop.
@@ -233,12 +233,12 @@ namespace TaskLauncher
 				for (int i = 0; i < copies; i++)
 				{
 					rc = PrintCoverPage(filepath, stat, ref errorDetails);
-					if (rc != Utils.ERetcode.SUCCESS)
+					if (rc != Utils.ERetcode.rc_Ok)
 						return rc;
 					if (!bPrintServicePagesOnly)
 					{
 						rc = PrintFile1(ini, stat, ref errorDetails);
-						if (rc != Utils.ERetcode.SUCCESS)
+						if (rc != Utils.ERetcode.rc_Ok)
 							return rc;
 					}
 				}
@@ -249,22 +249,22 @@ namespace TaskLauncher
 				if (printCoverPage)
 				{
 					rc = PrintCoverPage(filepath, stat, ref errorDetails);
-					if (rc != Utils.ERetcode.SUCCESS)
+					if (rc != Utils.ERetcode.rc_Ok)
 						return rc;
 				}
 				if (!bPrintServicePagesOnly)
 				{
 					rc = PrintFile1(ini, stat, ref errorDetails);
-					if (rc != Utils.ERetcode.SUCCESS)
+					if (rc != Utils.ERetcode.rc_Ok)
 						return rc;
 				}
 			}
 
-			if (printAttachments == Utils.PrintAttachments.LastlyEmbedded)
+			if (printAttachments == Utils.PrintAttachments.AfterMainDocument)
 			{
 				rc = TryPrintAttachments(ini, stat, ref errorDetails, out attCount);
 
-				if (rc != Utils.ERetcode.SUCCESS)
+				if (rc != Utils.ERetcode.rc_Ok)
 					return rc;
 			}
 
@@ -287,7 +287,7 @@ namespace TaskLauncher
 			}
 
 			result = ini.ToString();
-			return Utils.ERetcode.SUCCESS;
+			return Utils.ERetcode.rc_Ok;
 		}
 
 		/// <summary>
@@ -297,9 +297,9 @@ namespace TaskLauncher
 		private Utils.ERetcode PrintCoverPage(string filepath, List<Tuple<string, FileType, int>> stat, ref string errorDetails)
 		{
 			if (!printCoverPage || coverPageTemplate.IsNullOrEmpty())
-				return Utils.ERetcode.SUCCESS;
+				return Utils.ERetcode.rc_Ok;
 
-			var rc = Utils.ERetcode.SOFTWARE_ERROR;
+			var rc = Utils.ERetcode.rc_InternalError;
 			string tmpcp_filepath = null;
 
 			try
@@ -338,11 +338,11 @@ namespace TaskLauncher
 				ini.SetString("Query", "PageRange", "1");
 				ini.CopyEntryFrom(originalIni, "Query", "PrinterName");
 				ini.CopyEntryFrom(originalIni, "Query", "PrinterRawDevmode");
-				var coversTrayID = (SourceTrayId)originalIni.GetInt("Query", "CoversTrayID", (int)SourceTrayId.CoversTray);
+				var coversTrayID = (SourceTrayId)originalIni.GetInt("Query", "CoversTrayID", (int)SourceTrayId.AsInDocument);
 				// CoversTray left at its default means the cover uses the job's normal
 				// SourceTrayID. Any other value is a tray set for covers alone.
-				if (coversTrayID == SourceTrayId.CoversTray) // default --> belongs to settings
-					ini.SetInt("Query", "SourceTrayID", originalIni.GetInt("Query", "SourceTrayID", (int)SourceTrayId.Auto));
+				if (coversTrayID == SourceTrayId.AsInDocument) // default --> belongs to settings
+					ini.SetInt("Query", "SourceTrayID", originalIni.GetInt("Query", "SourceTrayID", (int)SourceTrayId.PageSizeBased));
 				else // stored separate
 					ini.SetInt("Query", "SourceTrayID", (int)coversTrayID);
 				ini.CopyEntryFrom(originalIni, "Query", "AdditionalPaperSize");
@@ -373,12 +373,12 @@ namespace TaskLauncher
 		{
 			attCount = 0;
 
-			var printAttachments = (Utils.PrintAttachments)ini.GetInt("Query", "PrintAttachments", (int)Utils.PrintAttachments.LastlyEmbedded);
-			if (printAttachments == Utils.PrintAttachments.None)
-				return Utils.ERetcode.SUCCESS;
+			var printAttachments = (Utils.PrintAttachments)ini.GetInt("Query", "PrintAttachments", (int)Utils.PrintAttachments.AfterMainDocument);
+			if (printAttachments == Utils.PrintAttachments.Ignore)
+				return Utils.ERetcode.rc_Ok;
 
 			string tempFolder = null;
-			var retcode = Utils.ERetcode.SUCCESS;
+			var retcode = Utils.ERetcode.rc_Ok;
 
 			try
 			{
@@ -398,26 +398,26 @@ namespace TaskLauncher
 							out srcEntries,
 							ini.GetStringList("Query", "ExtractIncludeMask"),
 							ini.GetStringList("Query", "ExtractExcludeMask"),
-							sortAttachments: (Utils.SortAttachments)ini.GetInt("Query", "SortAttachments", (int)Utils.SortAttachments.Close),
-							flatten: printAttachments != Utils.PrintAttachments.FirstlyEmbedded);
-						if (retcode != Utils.ERetcode.SUCCESS || srcEntries.IsNullOrEmpty())
+							sortAttachments: (Utils.SortAttachments)ini.GetInt("Query", "SortAttachments", (int)Utils.SortAttachments.Name),
+							putMainDocFilenameBeforeItsAttachmentsInList: printAttachments != Utils.PrintAttachments.BeforeMainDocument);
+						if (retcode != Utils.ERetcode.rc_Ok || srcEntries.IsNullOrEmpty())
 							return retcode;
 
 						foreach (var e in srcEntries)
 						{
-							if (printCoverPage && cpm == CoverPageMode.CPM_AfterEveryCopy)
+							if (printCoverPage && cpm == CoverPageMode.CoverForEachCopy)
 							{
 								ini.SetInt("Query", "Copies", 1);
 								for (int i = 0; i < copies; i++)
 								{
 									retcode = PrintCoverPage(e.path, stat, ref errorDetails);
-									if (retcode != Utils.ERetcode.SUCCESS)
+									if (retcode != Utils.ERetcode.rc_Ok)
 										return retcode;
 									// ini is reused per attachment, so Filepath is overwritten.
 									// The caller restores it from originalIni when it needs it.
 									ini.SetString("Query", "Filepath", e.path);
 									retcode = PrintFile1(ini, stat, ref errorDetails);
-									if (retcode != Utils.ERetcode.SUCCESS)
+									if (retcode != Utils.ERetcode.rc_Ok)
 										return retcode;
 								}
 								ini.SetInt("Query", "Copies", copies);
@@ -427,12 +427,12 @@ namespace TaskLauncher
 								if (printCoverPage)
 								{
 									retcode = PrintCoverPage(e.path, stat, ref errorDetails);
-									if (retcode != Utils.ERetcode.SUCCESS)
+									if (retcode != Utils.ERetcode.rc_Ok)
 										return retcode;
 								}
 								ini.SetString("Query", "Filepath", e.path);
 								retcode = PrintFile1(ini, stat, ref errorDetails);
-								if (retcode != Utils.ERetcode.SUCCESS)
+								if (retcode != Utils.ERetcode.rc_Ok)
 									return retcode;
 							}
 						}
@@ -442,7 +442,7 @@ namespace TaskLauncher
 			catch (Exception ex)
 			{
 				log.Error(ex.ToString() + "\n");
-				retcode = Utils.ERetcode.SOFTWARE_ERROR;
+				retcode = Utils.ERetcode.rc_InternalError;
 			}
 			finally
 			{
@@ -459,28 +459,28 @@ namespace TaskLauncher
 		private Utils.ERetcode PrintFile1(IniFile ini, List<Tuple<string, FileType, int>> stat, ref string errorDetails)
 		{
 			var tStart = System.DateTime.Now;
-			var rc = Utils.ERetcode.FAILED;
+			var rc = Utils.ERetcode.rc_Error;
 			var tempFolders = new List<string>();
 
 			try
 			{
 				string filepath = ini.GetString("Query", "Filepath", "");
 				if (filepath.IsNullOrEmpty())
-					return Utils.ERetcode.PARAM_NOT_DEFINED;
+					return Utils.ERetcode.rc_InvalidParameter;
 
 				mw.fileInfo.GetFileType(filepath, out FileType sft, false);
 
 				// Get and check helpers
 				HelperList hlpList;
 				rc = GetHelpersListAccordingToSettings(sft, out hlpList, "", ref stat, ini, ref tempFolders);
-				if (rc != Utils.ERetcode.SUCCESS)
+				if (rc != Utils.ERetcode.rc_Ok)
 				{
 					log.Warning("TL.\"" + Utils.LongPath.GetFileName(filepath) + "\" can't detect print engine\n");
 					return rc;
 				}
 				if (hlpList.IsNullOrEmpty())
 				{
-					return Utils.ERetcode.NOT_ALLOWED_IN_THIS_VERSION;
+					return Utils.ERetcode.rc_UnsupportedFileType;
 				}
 
 				log.Info(string.Format("TL.Print \"{0}\" on \"{1}\", Helper={2}\n",
@@ -514,13 +514,13 @@ namespace TaskLauncher
                 pde.mw.setNo = originalIni.GetInt("MacrosInfo", "SetNo", 1);
 
 				// TrayIdForPages
-				var trayIdForPages = ini.Get_StringIntPairsDict("Query", "TrayIdForPages");
+				var trayIdForPages = ini.Get_StringIntPairsDict("Query", "TrayIdForPages", null);
 				if (!trayIdForPages.IsNullOrEmpty())
                     pde.PrintSettings.TrayIDForPages = trayIdForPages;
 
 				// Defines
 				if (pde.PrintSettings.sPrinterName.IsNullOrEmpty())
-					return Utils.ERetcode.INVALID_PRINTER_NAME;
+					return Utils.ERetcode.rc_InvalidParameter;
 
 				// Edit and print
 				var editOpers = ini.EnumSections("EditOper_");
@@ -549,7 +549,7 @@ namespace TaskLauncher
 					{
 						log.Info(string.Format("({0})Try print using {1}\n", helperIndex, hid));
 						rc = CreateRasterPrintAndPrint(filepath, pde, sft, hid, ref stat, ini, ref tempFolders);
-						if (rc != Utils.ERetcode.SUCCESS)
+						if (rc != Utils.ERetcode.rc_Ok)
 							continue;
 						else // success
 							break;
@@ -575,14 +575,14 @@ namespace TaskLauncher
 					rc = Tp_Print(ref pde);
 					log.AppendFromTPHelperLog(rc);
 
-					if (rc == Utils.ERetcode.SUCCESS)
+					if (rc == Utils.ERetcode.rc_Ok)
 					{
 						stat.Add(new Tuple<string, Utils.FileType, int>(filepath, sft, pde.nPrintedPages));
 
 						break;
 					}
-					else if (rc == Utils.ERetcode.INVALID_PASSWORD ||
-						rc == Utils.ERetcode.NO_PASSWORD ||
+					else if (rc == Utils.ERetcode.rc_IncorrectPassword ||
+						rc == Utils.ERetcode.rc_IncorrectPassword ||
 						!pde.bCanTryAnotherHelper ||
 						hid == hlpList.Last())
 					{
@@ -595,14 +595,14 @@ namespace TaskLauncher
 			catch (Exception ex)
 			{
 				errorDetails += "\n" + ex.Message;
-				return Utils.ERetcode.ExceptionError;
+				return Utils.ERetcode.rc_InternalError;
 			}
 			finally
 			{
 				tempFolders.ForEach(x => Utils.Func.DeleteFolder(x));
 			}
 
-			if (rc == Utils.ERetcode.SUCCESS)
+			if (rc == Utils.ERetcode.rc_Ok)
 			{
 				mw.con.Ok(" Ok \n");
 				log.Info(string.Format("TL.Time spent: {0:hh\\:mm\\:ss\\.fff}\n", DateTime.Now - tStart));
@@ -629,7 +629,7 @@ namespace TaskLauncher
 			result = null;
 
 			if (!FormatsAndHelpers.ContainsKey(fileType))
-				return Utils.ERetcode.NOT_ALLOWED_IN_THIS_VERSION;
+				return Utils.ERetcode.rc_UnsupportedFileType;
 
 			result = new List<HelperId>();
 
@@ -672,9 +672,9 @@ namespace TaskLauncher
 					}
 
 					else if (
-						(ini.GetInt("Query", "PaperSizeID", (int)PaperSizeId.DmPaperDef)) is int paperSizeId &&
-						paperSizeId != (int)PaperSizeId.DmPaperDef && // user action --> is not default
-						paperSizeId != (int)PaperSizeId.DmPaperNotSet &&// user action --> delegation for print service
+						(ini.GetInt("Query", "PaperSizeID", (int)PaperSizeId.AsInPrinter)) is int paperSizeId &&
+						paperSizeId != (int)PaperSizeId.AsInPrinter && // user action --> is not default
+						paperSizeId != (int)PaperSizeId.PageSizeBased &&// user action --> delegation for print service
 						!HasFeatureForFormat(hid, ITaskProc.EProcID.PAPER_SIZE, fileType))
 					{
 						postponedHelpers.Add(hid);
@@ -683,11 +683,11 @@ namespace TaskLauncher
 					}
 
 					else if (
-						(ini.GetInt("Query", "SourceTrayID", (int)SourceTrayId.Auto) is int srcTrayId) &&
-						((srcTrayId == (int)SourceTrayId.Auto && 
+						(ini.GetInt("Query", "SourceTrayID", (int)SourceTrayId.PageSizeBased) is int srcTrayId) &&
+						((srcTrayId == (int)SourceTrayId.PageSizeBased && 
 							!HasFeatureForFormat(hid, ITaskProc.EProcID.SELECT_SRCTRAY_BY_PAPER_SIZE, fileType)) ||
-						(srcTrayId != (int)SourceTrayId.Auto && // user action --> is not default
-							srcTrayId != (int)SourceTrayId.NotAssigned &&// user action --> delegation for print service
+						(srcTrayId != (int)SourceTrayId.PageSizeBased && // user action --> is not default
+							srcTrayId != (int)SourceTrayId.AsInPrinter &&// user action --> delegation for print service
 							srcTrayId != printerSettings.DefaultPageSettings.PaperSource.RawKind && 
 							!HasFeatureForFormat(hid, ITaskProc.EProcID.SELECT_SRCTRAY, fileType))))
 					{
@@ -759,7 +759,7 @@ namespace TaskLauncher
 				log.Info(helpers);
 			}
 
-			return Utils.ERetcode.SUCCESS;
+			return Utils.ERetcode.rc_Ok;
 		}
 
 		private bool HasFeatureForFormat(HelperId hid, ITaskProc.EProcID pid, FileType ft)
@@ -772,7 +772,7 @@ namespace TaskLauncher
 			
 			// False when the helper info call fails, or when the helper does not list this format
 			// for the procedure.
-			return (mw.tpImpl.GetHelperInfo((ITaskProc.EHelperID)hid, ref hi) == ERetCode.SUCCESS) ?
+			return (mw.tpImpl.GetHelperInfo((ITaskProc.EHelperID)hid, ref hi) == ERetCode.eOK) ?
 					(hi.srcFilesList?.Contains(ft) == true) : 
 					false;
 		}
@@ -811,7 +811,7 @@ namespace TaskLauncher
 			{
 				if (hid is ITaskProc.EHelperID hid_)
 				{
-					if (hid_ != ITaskProc.EHelperID.UNDEFINED)
+					if (hid_ != ITaskProc.EHelperID.Unknown)
 					{
 						try
 						{
@@ -825,7 +825,7 @@ namespace TaskLauncher
 									foreach (var appid in hi.externalAppsIDs)
 										allPossibleApps.Add(appid);
 							}
-							else if (rc == Utils.ERetcode.NOT_IMPLEMENTED) // CM
+							else if (rc == Utils.ERetcode.rc_InvalidOperation) // CM
 							{
 								var hi1 = new ITaskProc.CHelperInfo
 								{
@@ -850,12 +850,12 @@ namespace TaskLauncher
 			}
 
 			if (!FormatsAndHelpers.IsEmpty())
-				rc = Utils.ERetcode.SUCCESS;
+				rc = Utils.ERetcode.rc_Ok;
 			else
-				rc = Utils.ERetcode.PARAM_NOT_DEFINED;
+				rc = Utils.ERetcode.rc_InvalidParameter;
 
 			// Result
-			if (rc == Utils.ERetcode.SUCCESS)
+			if (rc == Utils.ERetcode.rc_Ok)
 			{
 				mw.con.Ok(" Ok \n");
 
@@ -894,8 +894,8 @@ namespace TaskLauncher
 				nCopies = ini.GetInt("Query", "Copies", 1),
 				nPageOrientation = (ITaskProc.EPageOrientation)ini.GetInt("Query", "PageOrientation", (int)ITaskProc.EPageOrientation.DO_NOT_CHANGE),
 				nDuplexMode = (ITaskProc.EDuplexMode)ini.GetInt("Query", "DuplexMode", (int)ITaskProc.EDuplexMode.NotSet),
-				nPaperSizeID = ini.GetInt("Query", "PaperSizeID", (int)PaperSizeId.DmPaperDef),
-				nSourceTrayID = ini.GetInt("Query", "SourceTrayID", (int)SourceTrayId.Auto),
+				nPaperSizeID = ini.GetInt("Query", "PaperSizeID", (int)PaperSizeId.AsInPrinter),
+				nSourceTrayID = ini.GetInt("Query", "SourceTrayID", (int)SourceTrayId.PageSizeBased),
 				nResolutionID = ini.GetInt("Query", "ResolutionID", -999),
 				nAutoRotate = (ITaskProc.EAutoRotation)ini.GetInt("Query", "AutoRotate", (int)ITaskProc.EAutoRotation.AROT_BOTH),
 				nHorAlign = (ITaskProc.EHAlign)ini.GetInt("Query", "HorAlign", (int)ITaskProc.EHAlign.MIDDLE),
@@ -957,7 +957,7 @@ namespace TaskLauncher
 					++cyclesNum;
 
 				var totalPrintedPages = 0;
-				Utils.ERetcode rc = Utils.ERetcode.FAILED;
+				Utils.ERetcode rc = Utils.ERetcode.rc_Error;
 				for (int i = 0; i < cyclesNum; ++i)
 				{
 					if (restCopies != 0 && i == cyclesNum - 1)
@@ -972,7 +972,7 @@ namespace TaskLauncher
 
 					// The first failure stops the remaining cycles. The total then counts only the
 					// cycles that succeeded.
-					if (rc != Utils.ERetcode.SUCCESS)
+					if (rc != Utils.ERetcode.rc_Ok)
 						break;
 
 					totalPrintedPages += pde.nPrintedPages;
@@ -1000,17 +1000,17 @@ namespace TaskLauncher
 		private Utils.ERetcode CreateRasterPrintAndPrint(string filepath, ITaskProc.Print_DataExchange pde, FileType srcf, 
 			Utils.HelperId cnvHelper, ref List<Tuple<string, FileType, int>> stat, IniFile ini, ref List<string> tempFolders)
 		{
-			FileType dstf = cnvHelper == HelperId.IF_PdfConverter ? FileType.ERF_PDF : FileType.ERF_TIFF;
+			FileType dstf = cnvHelper == HelperId.IF_PdfConverter ? FileType.Pdf : FileType.Tiff;
             Utils.ERetcode rc;
 			
 			List<string> outFiles;
 			rc = ConvertFileToFileTypeInOwnTempFolder(((ITaskProc.CDataExchange)pde).sFile, dstf, out outFiles, ini, ref tempFolders);
-			if (rc != Utils.ERetcode.SUCCESS)
+			if (rc != Utils.ERetcode.rc_Ok)
 				return rc;
 
 			List <HelperId>hlpList;
 			rc = GetHelpersListAccordingToSettings(dstf, out hlpList, "2", ref stat, ini, ref tempFolders);
-			if (rc != Utils.ERetcode.SUCCESS)
+			if (rc != Utils.ERetcode.rc_Ok)
 			{
 				log.Warning("TL.\"" + Utils.LongPath.GetFileName(filepath) + "\" can't detect print engine-PDF-TIFF\n");
 				return rc;
@@ -1025,7 +1025,7 @@ namespace TaskLauncher
 					log.ClearTPHelperLog();
 					rc = Tp_Print(ref pde);
 					log.AppendFromTPHelperLog(rc);
-					if (rc == Utils.ERetcode.SUCCESS)
+					if (rc == Utils.ERetcode.rc_Ok)
 					{
 						// Stat records the converted output's path with the original file type.
 						stat.Add(new Tuple<string, Utils.FileType, int>(((ITaskProc.CDataExchange)pde).sFile, srcf, pde.nPrintedPages));
@@ -1082,7 +1082,7 @@ namespace TaskLauncher
 			{
 				// For CoverPage
 				var p = Utils.Paper.PD.FromIni(ini, "Query", "AdditionalPaperSize", "Default");
-				if (p.format == Paper.Format.Default || p.format == Paper.Format.NotSet)
+				if (p.format == Paper.Format.Default)
 					p = Utils.Paper.GetDefaultPaperForRegion().Clone();
 
 				var pdfso = new global::TaskProcessor.Communicator.Pdf_SaveSettings();
@@ -1101,14 +1101,14 @@ namespace TaskLauncher
 
 			var rc = mw.ConvertFile(convertSettingsIni, outFiles, ref statistics, out var outAttachments);
 
-			if (rc != Utils.ERetcode.SUCCESS)
+			if (rc != Utils.ERetcode.rc_Ok)
 				return rc;
 
 			// A conversion that reports success but makes no files counts as a failure.
 			if (outFiles.IsNullOrEmpty())
-				return Utils.ERetcode.FAILED_AFTER_ACTION;
+				return Utils.ERetcode.rc_Error;
 
-			return Utils.ERetcode.SUCCESS;
+			return Utils.ERetcode.rc_Ok;
 		}
 
 		/// <summary>
@@ -1121,14 +1121,14 @@ namespace TaskLauncher
 		{
 			hlpList = null;
 
-			if (srcf != FileType.ERF_PDF &&
+			if (srcf != FileType.Pdf &&
 				ini.GetBool("PrintTextWatermark", "Enabled", false)) 
 			{
 				hlpList = new List<HelperId> { HelperId.IF_PdfConverter };
-				return Utils.ERetcode.SUCCESS;
+				return Utils.ERetcode.rc_Ok;
 			}
 
-			HelperId userSelect = HelperId.Undefined;
+			HelperId userSelect = HelperId.Unknown;
 			bool autoSelectMostSuitableEngine = true;
 
 			var List_SetHelpers = ini.EnumNames("Query", "SetHelper_");
@@ -1141,7 +1141,7 @@ namespace TaskLauncher
 					// name ignoring case.
 					if (srcf.ToString().Equals(keyWPrefix.Substring(10), StringComparison.InvariantCultureIgnoreCase))
 					{
-						userSelect = ini.GetEnum<HelperId>("Query", keyWPrefix, HelperId.Undefined);
+						userSelect = ini.GetEnum<HelperId>("Query", keyWPrefix, HelperId.Unknown);
 						// The same key is read a second time, at index 1, to get the auto-select
 						// flag. Auto-selection defaults to on when that part is absent.
 						autoSelectMostSuitableEngine = ini.GetBool("Query", keyWPrefix, true, 1);

@@ -55,9 +55,28 @@ namespace Utils
 		Tiff,
 		Gif,
 		Png,
+		Doc,
+		Html,
+		Mht,
+		Msg,
+		Log,
+		Rtf,
+		Odt,
+		Xls,
+		Xlsx,
+		Ods,
+		Vsd,
+		Vsdx,
+		Mpp,
+		Mpt,
+		Zip,
 	}
 
-	public enum HelperId { Unknown, Acrobat, AsposeWords, WordDotNET }
+	public enum HelperId
+	{
+		Unknown, Acrobat, AsposeWords, WordDotNET, IF_PdfConverter, IF_PrintTextWatermark, A_Notepad, Fcsm, Oss, Tf3V2, Ole,
+		Excel, Visio, MSProject
+	}
 
 	public enum AppId
 	{
@@ -112,4 +131,5 @@ namespace Utils
 	public enum OCRLanguage { English = 24, French, German, Hebrew, Japanese, Polish, Portuguese, Russian, Spanish }
 	public enum JpegMode { mrSOF0, mrSOF1, mrSOF2, mrSOF3 }
 	public enum AutoRotation { Clockwise = 1 }
+	public enum MetadataType { eUnknown, eExif, eIptc, eIcc, eXmp, ePdfCustomMetadata, eMsgCustomMetadata }
 }

@@ -56,6 +56,45 @@ namespace Utils
 			return ok;
 		}
 
+		public enum CopyFileMode { eNoReadOnlyFile }
+
+		/// <summary>Copies over an existing file; eNoReadOnlyFile clears the copy's read-only flag.</summary>
+		public static bool CopyFile(string from, string to, CopyFileMode mode)
+		{
+			try
+			{
+				File.Copy(from, to, true);
+				if (mode == CopyFileMode.eNoReadOnlyFile)
+					File.SetAttributes(to, File.GetAttributes(to) & ~FileAttributes.ReadOnly);
+				return true;
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>A new file path folder\prefix&lt;random&gt;.ext that no file holds yet.</summary>
+		public static string GetUniqueFilepath(string folder, string prefix, string ext)
+		{
+			string path;
+			do
+				path = LongPath.Combine(folder, prefix + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + "." + ext);
+			while (FileExists(path));
+			return path;
+		}
+
+		/// <summary>A byte count in the largest unit that keeps it at least 1, such as "1.5 MB".</summary>
+		public static string ByteSize2ShortString(long size)
+		{
+			string[] units = { "B", "KB", "MB", "GB", "TB" };
+			double v = size;
+			int u = 0;
+			for (; Math.Abs(v) >= 1024 && u < units.Length - 1; u++)
+				v /= 1024;
+			return v.ToString(u == 0 ? "0" : "0.#", CultureInfo.InvariantCulture) + " " + units[u];
+		}
+
 		public static bool DeleteFolder(string path)
 		{
 			try
@@ -68,7 +107,7 @@ namespace Utils
 		}
 
 		/// <summary>A new subfolder of parent named prefix + a random part, such as "%temp%\a2f.xyz".</summary>
-		public static string GetUniqueFolder(string parent, string prefix, bool needToCreate)
+		public static string GetUniqueFolder(string parent, string prefix, bool needToCreate = true)
 		{
 			string path;
 			do
@@ -227,6 +266,7 @@ namespace Utils
 		public static Color ToColor(uint argb) => Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
 		public static uint ToUint(Color c) => ((uint)c.A << 24) | ((uint)c.R << 16) | ((uint)c.G << 8) | c.B;
 		public static SolidColorBrush ToSolidColorBrush(uint argb) => new SolidColorBrush(ToColor(argb));
+		public static System.Drawing.Color ToSystemDrawingColor(this uint argb) => System.Drawing.Color.FromArgb(unchecked((int)argb));
 
 		public static void DoEvents() => DispatcherHelper.DoEvents();
 
@@ -349,6 +389,16 @@ namespace Utils
 		public static bool CreateFolder(this string path) => Func.CreateFolder(path);
 		public static bool DeleteFolder(this string path) => Func.DeleteFolder(path);
 		public static string GetUniqueFolder(this string parent, string prefix, bool needToCreate) => Func.GetUniqueFolder(parent, prefix, needToCreate);
+
+		/// <summary>Replaces each run from an opening to the next closing character, both included.</summary>
+		public static string ReplaceBetween(string s, char open, char close, string with)
+			=> s == null ? null : Regex.Replace(s, Regex.Escape(open.ToString()) + "[^" + Regex.Escape(close.ToString()) + "]*" + Regex.Escape(close.ToString()), with);
+
+		public static void UnionWithCheckNull<T>(this HashSet<T> set, IEnumerable<T> other)
+		{
+			if (other != null)
+				set.UnionWith(other);
+		}
 		public static string GetErrorCodeString(this ERetcode rc) => Func.GetErrorCodeString(rc);
 
 		// net48 lacks these string overloads.

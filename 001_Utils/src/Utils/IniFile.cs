@@ -292,6 +292,13 @@ namespace Utils
 			}
 		}
 
+		/// <summary>Merges one section of other in, its entries overriding.</summary>
+		public void Add(IniFile other, string section)
+		{
+			foreach (var e in other?.GetSection(section, false)?.entries ?? new List<Entry>())
+				SetEntry(section, e);
+		}
+
 		public void CopyEntryFrom(IniFile src, string section, string name)
 		{
 			var e = src?.GetEntry(section, name);

@@ -495,7 +495,7 @@ namespace TaskProcessor.Communicator
 
 		public bool IsDataFilled { get { return !hostName.IsNullOrEmpty() && !userName.IsNullOrEmpty() && !password.IsNullOrEmpty(); } }
 
-		public static Tp_FtpSettings FromIni(IniFile ini, string section)
+		public static Tp_FtpSettings FromIni(IniFile ini, string section = "Query")
 		{
 			Tp_FtpSettings Tp_FtpSettings = new Tp_FtpSettings();
 			Tp_FtpSettings.Get(ini, section);
