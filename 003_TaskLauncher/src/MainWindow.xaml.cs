@@ -2905,7 +2905,7 @@ namespace TaskLauncher
             internal TPLog()
             {
                 WriteMLFormatHeaders = false;
-                Loc = FileLogger.Location.tempFolder;
+                Loc = FileLogger.Location.customFileLocation;
                 DupFilenameMode = FileLogger.DuplicateFilenameMode.AppendToExistingLog;
             }
             internal bool Setup(out string errorDetails)

@@ -42,7 +42,8 @@ namespace FCTaskProc
 			PRINT_IN_GRAYSCALE, PDF_PAGE_COLLAGE, PRINT_ZOOMLEVEL, ePC_LasterProOriginalFormat,
 		}
 
-		public enum EFileType { ERF_PDF, ERF_TIFF }
+		/// <summary>Output types by FileType number.</summary>
+		public enum EFileType { ERF_PDF = FileType.Pdf }
 		public enum EGetInfoMode { ePagesCount, eColorSaturation, eDimensionPerPage, eAttachmentsCount, eGetMetadata, eGetFileTypeByExtension, eGetFileTypeBySize }
 		public enum EMultipageMode { eCombine, eUnitePagesListInOneFile }
 		public enum ExistingFileActions { eoReplaceExistingFile, eoCreateNewFile, eoSkipExistingFile }
