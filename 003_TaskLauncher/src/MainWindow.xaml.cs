@@ -147,7 +147,7 @@ namespace TaskLauncher
                         sOutFolder = ini.GetString("Query", "OutFolder")
                     }
                 };
-                de.mw.outFileNameTemplate = ini.GetString("Query", "OutFileNameTemplate", "Collaged.{*DFExt}");
+                de.mw.outFileNameTemplate = ini.GetString("Query", "OutFileNameTemplate", "Collaged.{*DstFileExt}");
 
                 if (collageMode == 0)
                 {
@@ -281,7 +281,7 @@ namespace TaskLauncher
                     nOverwriteExistingFile = (FCTaskProc.ITaskProc.ExistingFileActions)ini.GetInt("Query", "ExistingFileActions", (int)FCTaskProc.ITaskProc.ExistingFileActions.eoReplaceExistingFile)
                 }
             };
-            de.mw.outFileNameTemplate = ini.GetString("Query", "OutFileNameTemplate", "Combined.{*DFExt}");
+            de.mw.outFileNameTemplate = ini.GetString("Query", "OutFileNameTemplate", "Combined.{*DstFileExt}");
 
             log.ClearTPHelperLog();
             try
@@ -1381,7 +1381,7 @@ namespace TaskLauncher
                         sSubjectContains = es.subject
                     };
                     // Empty words are dropped so a blank entry does not match every message.
-                    es.hasTheWords = es.hasTheWords.Where(x => !x.IsNullOrEmpty()).ToList();
+                    es.hasTheWords = (es.hasTheWords ?? new List<string>()).Where(x => !x.IsNullOrEmpty()).ToList();
                     if (!es.hasTheWords.IsNullOrEmpty())
                     {
                         // All wanted words must appear. Any one unwanted word excludes the
@@ -1392,7 +1392,7 @@ namespace TaskLauncher
                             saStrings = es.hasTheWords
                         };
                     }
-                    es.doesntHaveWords = es.doesntHaveWords.Where(x => !x.IsNullOrEmpty()).ToList();
+                    es.doesntHaveWords = (es.doesntHaveWords ?? new List<string>()).Where(x => !x.IsNullOrEmpty()).ToList();
                     if (!es.doesntHaveWords.IsNullOrEmpty())
                     {
                         req.saBodyNotContains = new CSearchParameter()
@@ -1505,8 +1505,7 @@ namespace TaskLauncher
                     };
 
 
-                    int m = ini.GetInt("Query", "Messages");
-                    for (int i = 0; i <= m - 1; i++)
+                    for (int i = 0; ini.SectionExists($"M_{i}"); i++)
                     {
                         string sSection = $"M_{i}";
                         CMessageAction msg = new CMessageAction { sUniqueID = ini.GetString(sSection, "Uid") };
@@ -2833,8 +2832,8 @@ namespace TaskLauncher
                     var de = new FCTaskProc.ITaskProc.Extract_DataExchange(null);
                     de.sFile = filepath;
                     de.helperID = hid;
-                    de.saAttachmentFilesIncludeMasks = param.extractIncludeMask.ToHashSet();
-                    de.saAttachmentFilesExcludeMasks = param.extractExcludeMask.ToHashSet();
+                    de.saAttachmentFilesIncludeMasks = param.extractIncludeMask?.ToHashSet() ?? new HashSet<string>();
+                    de.saAttachmentFilesExcludeMasks = param.extractExcludeMask?.ToHashSet() ?? new HashSet<string>();
                     de.sOutFolder = outFolder;
                     de.jobIniFile = ini;
                     de.mw.srcFilepath = filepath;
@@ -3460,12 +3459,12 @@ namespace TaskLauncher
             Paper.PD pdf = Paper.PD.FromIni(ini, "LoadingSettings", "CAD.PaperSizeLimit", "A3");
             // Paper sizes need a name, so a GUID is used as a unique one.
             tpImpl.LoadingSettings.SetValue("CAD.PaperSizeLimit", new PaperSize(Guid.NewGuid().ToString(), InchToHundredthsOfInchI(pdf.inchX), InchToHundredthsOfInchI(pdf.inchY)));
-            // Margins are read from one entry with columns 0 to 3 in the order top, right, bottom,
-            // left. The defaults are 25, 20, 25, 20.
-            decimal top = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 25);
-            decimal right = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 20, 1);
-            decimal bottom = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 25, 2);
-            decimal left = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 20, 3);
+            // Margins are read from one entry with columns 0 to 3 in the order left, top, right,
+            // bottom, as FCUtils' Tp_Margins writes them. The defaults are 20, 25, 20, 25.
+            decimal left = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 20, 0);
+            decimal top = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 25, 1);
+            decimal right = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 20, 2);
+            decimal bottom = ini.GetFloat("LoadingSettings", "CAD.PageMargins", 25, 3);
             tpImpl.LoadingSettings.SetValue("CAD.PageMargins", new CPageMargins(top, right, bottom, left));
             AppsInfo.AppItemInfo ai = appInfo.GetAppInfo(AppId.EDrawings);
             if ((ai != null) && (!ai.fullname.IsNullOrEmpty()))
@@ -3502,10 +3501,10 @@ namespace TaskLauncher
             tpImpl.LoadingSettings.SetValue("TEXT.LogFont", LogFont());
             Paper.PD outPs = Paper.PD.FromIni(ini, "LoadingSettings", "TEXT.PaperSize", "A4");
             tpImpl.LoadingSettings.SetValue("TEXT.PaperSize", new PaperSize(Guid.NewGuid().ToString(), InchToHundredthsOfInchI(outPs.inchX), InchToHundredthsOfInchI(outPs.inchY)));
-            top = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 25);
-            right = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 20, 1);
-            bottom = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 25, 2);
-            left = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 20, 3);
+            left = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 20, 0);
+            top = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 25, 1);
+            right = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 20, 2);
+            bottom = ini.GetFloat("LoadingSettings", "TEXT.PageMargins", 25, 3);
             tpImpl.LoadingSettings.SetValue("TEXT.PageMargins", new CPageMargins(top, right, bottom, left));
 
             tpImpl.LoadingSettings.SetValue("XLS.WorksheetNames", ini.GetStringList("LoadingSettings", "XLS.WorksheetNames", new List<string>() { "*all*" }));
@@ -3522,10 +3521,10 @@ namespace TaskLauncher
             tpImpl.LoadingSettings.SetValue("ZPL.ProxyHost", ini.GetString("LoadingSettings", "ZPL.ProxyHost"));
             tpImpl.LoadingSettings.SetValue("ZPL.ProxyPort", ini.GetInt("LoadingSettings", "ZPL.ProxyPort"));
 
-            top = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 25);
-            right = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 20, 1);
-            bottom = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 25, 2);
-            left = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 20, 3);
+            left = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 20, 0);
+            top = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 25, 1);
+            right = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 20, 2);
+            bottom = ini.GetFloat("LoadingSettings", "HTML.PageMargins", 25, 3);
             tpImpl.LoadingSettings.SetValue("HTML.PageMargins", new CPageMargins(top, right, bottom, left));
             tpImpl.LoadingSettings.SetValue("HTML.ZoomLevel", (double)ini.GetFloat("LoadingSettings", "HTML.ZoomLevel", 0));
             tpImpl.LoadingSettings.SetValue("HTML.AutoFitX", (FCTaskProc.ITaskProc.EHtmlToPdfAutoFitMode)ini.GetInt("LoadingSettings", "HTML.AutoFitX", (int)FCTaskProc.ITaskProc.EHtmlToPdfAutoFitMode.eShringContentWidth));
@@ -3694,6 +3693,7 @@ namespace TaskLauncher
                     // MacrosInfo is copied into every step so file-name macros resolve the same
                     // way in each one.
                     jobIni.Add(ini, "MacrosInfo");
+                    List<string> dummy = new List<string>();
                     foreach (var f in mainFiles)
                     {
                         jobIni.SetString("Query", "Filepath", f);
@@ -3709,7 +3709,6 @@ namespace TaskLauncher
                             outFolder = finalFolder;
                         }
                         jobIni.SetString("Query", "OutFolder", outFolder);
-                        List<string> dummy = new List<string>();
                         switch (jobIni.GetString("Query", "Verb"))
                         {
                             case "ConvertFile":
@@ -3743,11 +3742,10 @@ namespace TaskLauncher
                         {
                             break;
                         }
-
-                        // Every output of this step becomes an input of the next step. One file
-                        // can fan out into many.
-                        mainFiles = dummy;
                     }
+                    // Every output of this step, from every input, becomes an input of the next
+                    // step. One file can fan out into many.
+                    mainFiles = dummy;
                     if (rc != ERetcode.rc_Ok)
                     {
                         break;
@@ -3822,6 +3820,9 @@ namespace TaskLauncher
                         break;
                     case "GetWebFile":
                         rc = GetWebFile(ini, ref result, ref errorDetails);
+                        break;
+                    case "DoEMailMessagesAction":
+                        rc = DoEMailMessagesAction(ini, ref result, ref errorDetails);
                         break;
                     case "GetFileMetadata":
                         rc = GetFileMetadata(ini, ref result, ref errorDetails);
@@ -3915,7 +3916,7 @@ namespace TaskLauncher
                     // Non-archive containers, such as documents with attachments, are handled by
                     // ExtractFile.
                     arcRc = (FilesInfo.IsArchive(archiveFile)) ? Archive.ExtractFileToTemp(archiveFile, ini.GetString("Query", "Filepath"), tempFolderPath, out outFile, new Archive.ExtractFileParam() { srcPwd = srcPwd, duplicateIndex = ini.GetInt("Query", "Archive", -1, 1) }) :
-                                                    ExtractFile(archiveFile, ini.GetString("Query", "Filepath"), tempFolderPath, out outFile, srcPwd);
+                                                    ExtractFile(archiveFile, ini.GetString("Query", "Filepath"), Func.GetUniqueFolder(tempFolderPath, "a2f"), out outFile, srcPwd);
                     if (!outFile.IsNullOrEmpty())
                     {
                         AddToGarbage(LongPath.GetDirectoryName(outFile));
@@ -3938,8 +3939,8 @@ namespace TaskLauncher
             // Makes the engine see a file with an extension it recognises. Extensions mapped with
             // AddExt_ in LoadingSettings get the mapped extension appended to a temp copy.
             // Otherwise, if the extension is unknown but the content identifies the type, the
-            // detected type name is appended. For example, "a.dat" with a content type of X
-            // becomes "a.dat.X".
+            // detected type's extension is appended. For example, "a.dat" with PDF content
+            // becomes "a.dat.pdf".
             ERetcode HandleAdditionalExt()
             {
                 if (ini.GetBool("Query", "DisableAdditionalExts"))
@@ -3967,7 +3968,7 @@ namespace TaskLauncher
                         {
                             var dt = Func.GetUniqueFolder(tempFolderPath, "defext");
                             AddToGarbage(dt);
-                            dt = LongPath.Combine(dt, LongPath.GetFileName(f) + "." + $"{ft}");
+                            dt = LongPath.Combine(dt, LongPath.GetFileName(f) + "." + fileInfo.GetFileExtensionByType(ft));
                             if (!Func.CopyFile(f, dt, Func.CopyFileMode.eNoReadOnlyFile))
                             {
                                 return ERetcode.rc_FileIOError;

@@ -741,9 +741,8 @@ namespace TaskLauncher
 			}
 			else
 			{
-				// This is the cached list itself, not a copy. OrderByPriority below reorders the
-				// shared cache.
-				result = FormatsAndHelpers[fileType];
+				// A copy, so that OrderByPriority below leaves the cached list in its order.
+				result = FormatsAndHelpers[fileType].ToList();
 				log.Info("Auto select helpers is disabled");
 			}
 
