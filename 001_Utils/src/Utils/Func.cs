@@ -276,7 +276,7 @@ namespace Utils
 		public static Size GetTextSize(string text, FontFamily family, double size, FontStyle style, FontWeight weight, FontStretch stretch)
 		{
 			var ft = new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
-				new Typeface(family, style, weight, stretch), size, Brushes.Black);
+				new Typeface(family, style, weight, stretch), size, Brushes.Black, 1.0);
 			return new Size(ft.WidthIncludingTrailingWhitespace, ft.Height);
 		}
 
