@@ -8,7 +8,7 @@ namespace Utils
 	public static class Paper
 	{
 		/// <summary>Standard formats come before Custom.</summary>
-		public enum Format { Letter, Legal, A3, A4, A5, Custom, Default }
+		public enum Format { Letter, A3, A4, Custom, Default }
 
 		public class PD
 		{
@@ -71,10 +71,8 @@ namespace Utils
 		public static readonly IEnumerable<PD> pd = new[]
 		{
 			new PD(Format.Letter, 8.5m, 11m),
-			new PD(Format.Legal, 8.5m, 14m),
 			new PD(Format.A3, 297m / 25.4m, 420m / 25.4m),
 			new PD(Format.A4, 210m / 25.4m, 297m / 25.4m),
-			new PD(Format.A5, 148m / 25.4m, 210m / 25.4m),
 		};
 
 		/// <summary>Letter where the region measures in inches (US), A4 elsewhere.</summary>
