@@ -3138,6 +3138,7 @@ namespace TaskLauncher
             string debugMsg = "";
             try
             {
+                DebugStop();
                 rc = Call_TaskProcessor(job, ref result, ref errorDetails, ref debugMsg);
             }
             catch (Exception ex)

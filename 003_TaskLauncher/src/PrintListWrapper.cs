@@ -25,9 +25,12 @@ namespace TaskLauncher
 				own.RenameSection(item, "Query");
 				job.Add(own, true);
 				job.SetString("Query", "Filepath", ini.GetString(item, "Path"));
-				job.SetBool("Query", "StartPrintSession", n == 0 && ini.GetBool("Query", "StartPrintSession", true));
+				job.SetBool("Query", "StartPrintSession", n == 0 && ini.GetBool("Query", "StartPrintSession", false));
 				foreach (var section in new[] { "PagesCollage", "PrintTextWatermark", "EXCEL", "MacrosInfo" })
 					job.Add(ini.Clone(section), true);
+				// The item's macros arrive in its own section; PrintWrapper reads them from [MacrosInfo].
+				foreach (var name in new[] { "ListItemNo", "SetNo" })
+					job.SetEntry("MacrosInfo", ini.GetEntry(item, name));
 
 				string itemResult = null;
 				var rc = mw.Pwr.PrintFile(job, ref itemResult, ref errorDetails);

@@ -221,11 +221,8 @@ namespace TaskLauncher
 				// was nothing to print rather than success.
 				if (attCount == 0)
 					return Utils.ERetcode.rc_FileListIsEmpty;
-				else 
-					return rc;
 			}
-
-			if (printCoverPage && cpm == CoverPageMode.CoverForEachCopy)
+			else if (printCoverPage && cpm == CoverPageMode.CoverForEachCopy)
 			{
 				// Each loop pass prints one cover page and then one copy, so the engine is told to
 				// print one copy. The full count is restored after the loop.

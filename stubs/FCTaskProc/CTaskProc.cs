@@ -28,6 +28,12 @@ namespace FCTaskProc
 
 		public ERetCode GetHelperInfo(ITaskProc.EHelperID id, ref ITaskProc.CHelperInfo info)
 		{
+			// The collector combines PDF files.
+			if (id == ITaskProc.EHelperID.eCollector && info.procedureID == ITaskProc.EProcID.ePC_LasterProOriginalFormat)
+			{
+				info.srcFilesList = new List<FileType> { FileType.Pdf };
+				return ERetCode.eOK;
+			}
 			if (!helpers.TryGetValue(id, out var h) || info.procedureID != ITaskProc.EProcID.CONVERT)
 				return ERetCode.eNotImplemented;
 			info.srcFilesList = h.src.ToList();
@@ -68,7 +74,8 @@ namespace FCTaskProc
 		}
 
 		public ERetcode ConvertFile(ref ITaskProc.Convert_DataExchange de) => CopyOut(de, new[] { de.sFile }, de.SaveSettings);
-		public ERetcode CollageFilesList(ref ITaskProc.Collage_DataExchange de) => CopyOut(de, de.saFilesList ?? new string[0], de.SaveSettings);
+		// A collage or a combination is a copy of its first source.
+		public ERetcode CollageFilesList(ref ITaskProc.Collage_DataExchange de) => CopyOut(de, de.jobIniFile?.GetStringEntriesList("Collage", "F_").Take(1).ToList() ?? new List<string>(), de.SaveSettings);
 		public ERetcode CombineFilesList(ref ITaskProc.Combine_DataExchange de) => CopyOut(de, de.saFilesList?.Take(1).ToList() ?? new List<string>(), de.SaveSettings);
 
 		/// <summary>Only the type of a file, by its extension.</summary>
@@ -82,7 +89,12 @@ namespace FCTaskProc
 		}
 
 		public ERetcode GetFilesList(ref ITaskProc.GetList_DataExchange de) => ERetcode.rc_InvalidOperation;
-		public ERetcode ExtractEmbeddedFiles(ref ITaskProc.Extract_DataExchange de) => ERetcode.rc_InvalidOperation;
+		/// <summary>Finds no embedded files.</summary>
+		public ERetcode ExtractEmbeddedFiles(ref ITaskProc.Extract_DataExchange de)
+		{
+			de.saExtractedFilesList = new List<ITaskProc.CFileData>();
+			return ERetcode.rc_Ok;
+		}
 		public ERetcode PrintFile(ref ITaskProc.Print_DataExchange de) => ERetcode.rc_InvalidOperation;
 		public ERetcode GetPOP3MessagesList(ref ITaskProc.POP3_MessagesList_DataExchange de) => ERetcode.rc_InvalidOperation;
 		public ERetcode GetPOP3MessagesInfoList(ref ITaskProc.POP3_MessagesInfoList_DataExchange de) => ERetcode.rc_InvalidOperation;

@@ -1,7 +1,8 @@
 // STAND-IN for the conversion engine FCTaskProc, which is not to be had. It declares only what
 // TaskLauncher calls. It renders nothing: a conversion copies the source bytes into the output
-// folder under the names TaskLauncher's macros give; every other operation (print, mail, FTP,
-// Excel, metadata, attachments, page counts) answers "not supported".
+// folder under the names TaskLauncher's macros give, a combination or collage copies its first
+// source, no document has attachments; every other operation (print, mail, FTP, Excel, metadata,
+// page counts) answers "not supported".
 using System;
 using System.Collections.Generic;
 using System.IO;

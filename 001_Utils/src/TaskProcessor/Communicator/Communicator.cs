@@ -214,7 +214,10 @@ namespace TaskProcessor.Communicator
             log?.AppendFrom(logTL_Filepath);
             logTL_Filepath.DeleteFile();
             if (ret == ERetcode.rc_Ok)
-            { log?.Ok(" Ok \n"); }
+            {
+                log?.Ok(" Ok \n");
+                outFiles?.AddRange(ini.GetStringEntriesList("Result", "F_"));
+            }
             else
             { log?.Error($"Extract content error: {ret.GetErrorCodeString()}\n"); }
 

@@ -77,15 +77,16 @@ namespace TaskProcessor.Communicator {
 						if (!srcFilename.IsNullOrEmpty())
 							jobIni.SetString(currSection, "SrcFilename", LongPath.GetFileName(srcFilename));
 					}
-					// The same settings object is renamed to each new section in turn, so later
-					// items of this file get the previous item's section name renamed again.
+					// Each item gets its own copy of the settings, renamed to its section.
 					if (separateSettings != null) {
-						separateSettings.RemoveEntry("Query", "PageRange");
-						separateSettings.RenameSection("Query", currSection);
-						jobIni.Add(separateSettings); }
+						var ss = separateSettings.Clone();
+						ss.RemoveEntry("Query", "PageRange");
+						ss.RenameSection("Query", currSection);
+						jobIni.Add(ss); }
 					if (macrosInfo != null) {
-						macrosInfo.RenameSection("MacrosInfo", currSection);
-						jobIni.Add(macrosInfo); }
+						var mi = macrosInfo.Clone();
+						mi.RenameSection("MacrosInfo", currSection);
+						jobIni.Add(mi); }
 					var copies = jobIni.GetInt(currSection, "Copies", tpp.ps.copies);
 					// For a cover on each copy, the item is printed once and the cover plus item
 					// pair is appended copies-1 more times. Example: Copies=3 gives cover, doc,
