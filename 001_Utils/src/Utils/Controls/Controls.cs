@@ -85,6 +85,7 @@ namespace Utils.Controls
 
 		public override void OnApplyTemplate()
 		{
+			base.OnApplyTemplate();
 			Btn = GetTemplateChild("Btn_btn") as Button;
 
 			Resources["IconFill"] = IconFill;

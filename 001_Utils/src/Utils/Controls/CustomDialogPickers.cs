@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -11,14 +12,15 @@ namespace Utils.Controls
 {
 	/// <summary>
 	/// A small editor of settings shown in a property grid row. Its fields are edited in place;
-	/// UpdateData(Save) takes them as the current data and refreshes the row's title, which is
-	/// bold while the data differs from the default.
+	/// UpdateData(Save) takes them as the current data, shows it in the editors and refreshes the
+	/// row's title, which is bold while the data differs from the default.
 	/// </summary>
 	public abstract class CustomDialogPickerBase : UserControl
 	{
 		public enum ActualData { Save }
 
 		private readonly StackPanel panel = new StackPanel { Margin = new Thickness(4) };
+		private readonly List<BindingExpressionBase> bindings = new List<BindingExpressionBase>();
 
 		protected CustomDialogPickerBase()
 		{
@@ -30,6 +32,7 @@ namespace Utils.Controls
 
 		public virtual void UpdateData(ActualData data)
 		{
+			bindings.ForEach(b => b.UpdateTarget());
 			Title = MakeTitle();
 			TitleFontWeight = IsDefault ? FontWeights.Normal : FontWeights.Bold;
 		}
@@ -41,7 +44,7 @@ namespace Utils.Controls
 		protected void AddEditor(string label, FrameworkElement editor, DependencyProperty dp, string path, IValueConverter converter = null)
 		{
 			panel.Children.Add(new Label { Content = label, Padding = new Thickness(0, 4, 0, 0) });
-			editor.SetBinding(dp, new Binding(path) { Source = this, Mode = BindingMode.TwoWay, Converter = converter });
+			bindings.Add(editor.SetBinding(dp, new Binding(path) { Source = this, Mode = BindingMode.TwoWay, Converter = converter }));
 			editor.LostFocus += (s, e) => UpdateData(ActualData.Save);
 			panel.Children.Add(editor);
 		}

@@ -300,7 +300,8 @@ namespace Utils.Controls
 	{
 		public string FirstColumnHeader { get; set; }
 		public string SecondColumnHeader { get; set; }
-		public List<Tuple<string, string>> Values { get; set; } = new List<Tuple<string, string>>();
+		private List<Tuple<string, string>> _values = new List<Tuple<string, string>>();
+		public List<Tuple<string, string>> Values { get { return _values; } set { _values = value; Changed(); } }
 		public List<Tuple<string, string>> DefaultValues { get; set; }
 		public List<string> Choices { get; set; }
 		public List<Tuple<string, int>> strIntPairs { get; set; }

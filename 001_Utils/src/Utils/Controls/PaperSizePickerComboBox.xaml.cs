@@ -77,6 +77,7 @@ namespace Utils.Controls
             set
             {
                 SetValue(PaperSizeProperty, value);
+                Text = value?.ToString() ?? "";
                 // A null size is stored, but the dialog fields keep their previous contents.
                 if (value == null) return;
                 // A Default size has no fixed dimensions. Setting both to -1 changes the object

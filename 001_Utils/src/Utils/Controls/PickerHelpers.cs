@@ -29,6 +29,9 @@ namespace Utils.Controls
 
 		private void DropDown_MouseDown(object sender, MouseButtonEventArgs e)
 		{
+			// Clicks inside the popup belong to its own controls.
+			if (popup?.Child?.IsMouseOver == true)
+				return;
 			combo.IsDropDownOpen = !combo.IsDropDownOpen;
 			e.Handled = true;
 		}

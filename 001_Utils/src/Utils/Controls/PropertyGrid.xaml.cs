@@ -462,6 +462,41 @@ namespace Utils.Controls
             }
         }
 
+        /// <summary>
+        /// A text/choice row holds a pair that cannot change, so an edit, taken when the row loses
+        /// the focus or its choice is made, puts a new pair in its place in the item's list.
+        /// </summary>
+        private void MixedRow_Changed(object sender, EventArgs e)
+        {
+            if ((sender as DockPanel ?? (sender as FrameworkElement)?.Parent) is DockPanel row && row.Tag is StringListMixedWithComboBoxItem item && row.DataContext is Tuple<string, string> old)
+            {
+                int i = item.Values.FindIndex(x => ReferenceEquals(x, old));
+                var pair = Tuple.Create(row.Children.OfType<TextBox>().First().Text, row.Children.OfType<ComboBox>().First().SelectedItem as string);
+                if (i < 0 || pair.Equals(old))
+                    return;
+                row.DataContext = item.Values[i] = pair;
+                DataValuesChanged?.Invoke(sender, e as RoutedEventArgs);
+            }
+        }
+
+        private void MixedRow_Add(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is StringListMixedWithComboBoxItem item)
+            {
+                item.Values = item.Values.Concat(new[] { Tuple.Create("", item.Choices?.FirstOrDefault()) }).ToList();
+                DataValuesChanged?.Invoke(sender, e);
+            }
+        }
+
+        private void MixedRow_Remove(object sender, RoutedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.Parent is DockPanel row && row.Tag is StringListMixedWithComboBoxItem item)
+            {
+                item.Values = item.Values.Where(x => !ReferenceEquals(x, row.DataContext)).ToList();
+                DataValuesChanged?.Invoke(sender, e);
+            }
+        }
+
         private void TimeSpanPickerChanged(object sender, TimeSelectedChangedRoutedEventArgs e)
         {
             if (DataValuesChanged != null)
