@@ -1,4 +1,4 @@
-// STAND-IN for the conversion engine FCTaskProc (see ITaskProc.cs): no rendering, no printing.
+// STAND-IN for the conversion engine FCTaskProc (see ITaskProc.cs): no rendering; printing sends nothing to the printer.
 using System.Collections.Generic;
 using System.Linq;
 using Utils;
@@ -28,8 +28,9 @@ namespace FCTaskProc
 
 		public ERetCode GetHelperInfo(ITaskProc.EHelperID id, ref ITaskProc.CHelperInfo info)
 		{
-			// The collector combines PDF files.
-			if (id == ITaskProc.EHelperID.eCollector && info.procedureID == ITaskProc.EProcID.ePC_LasterProOriginalFormat)
+			// The collector combines PDF files; Acrobat prints them (other types reach it through a PDF conversion).
+			if ((id == ITaskProc.EHelperID.eCollector && info.procedureID == ITaskProc.EProcID.ePC_LasterProOriginalFormat)
+				|| (id == ITaskProc.EHelperID.Acrobat && info.procedureID == ITaskProc.EProcID.PRINT))
 			{
 				info.srcFilesList = new List<FileType> { FileType.Pdf };
 				return ERetCode.eOK;
@@ -95,7 +96,16 @@ namespace FCTaskProc
 			de.saExtractedFilesList = new List<ITaskProc.CFileData>();
 			return ERetcode.rc_Ok;
 		}
-		public ERetcode PrintFile(ref ITaskProc.Print_DataExchange de) => ERetcode.rc_InvalidOperation;
+		/// <summary>Prints nothing: reports the document's begin and end, and counts one page a copy.</summary>
+		public ERetcode PrintFile(ref ITaskProc.Print_DataExchange de)
+		{
+			if (!LongFile.Exists(de.sFile))
+				return ERetcode.rc_FileNotFound;
+			if (!Callback(ITaskProc.CDataCallback.EProcStage.eBegintDoc) || !Callback(ITaskProc.CDataCallback.EProcStage.eEndDoc))
+				return ERetcode.rc_Cancel;
+			de.nPrintedPages = de.PrintSettings.nCopies;
+			return ERetcode.rc_Ok;
+		}
 		public ERetcode GetPOP3MessagesList(ref ITaskProc.POP3_MessagesList_DataExchange de) => ERetcode.rc_InvalidOperation;
 		public ERetcode GetPOP3MessagesInfoList(ref ITaskProc.POP3_MessagesInfoList_DataExchange de) => ERetcode.rc_InvalidOperation;
 		public ERetcode GetPOP3Messages(ref ITaskProc.POP3_Messages_DataExchange de) => ERetcode.rc_InvalidOperation;

@@ -1,7 +1,8 @@
 // STAND-IN for the conversion engine FCTaskProc, which is not to be had. It declares only what
 // TaskLauncher calls. It renders nothing: a conversion copies the source bytes into the output
 // folder under the names TaskLauncher's macros give, a combination or collage copies its first
-// source, no document has attachments; every other operation (print, mail, FTP, Excel, metadata,
+// source, no document has attachments; Acrobat "prints" PDF (other types are converted to PDF first)
+// by sending nothing and counting one page a copy; every other operation (mail, FTP, Excel, metadata,
 // page counts) answers "not supported".
 using System;
 using System.Collections.Generic;
