@@ -2041,11 +2041,13 @@ namespace TaskLauncher
                     ERetcode rc = ConvertFile(ini2, children1, ref s, out var dummy);
                     if (rc != ERetcode.rc_Ok)
                     {
+                        Func.DeleteFolder(workFolder);
                         return rc;
                     }
 
                     if (children1.IsNullOrEmpty())
                     {
+                        Func.DeleteFolder(workFolder);
                         return ERetcode.rc_ItemNotFound;
                     }
                     path = children1[0];
@@ -3721,7 +3723,10 @@ namespace TaskLauncher
                                     jobIni.Add(ini.Clone("EditOper_"));
                                     jobIni.Add(ini.Clone("OutFormat_"));
                                 }
-                                rc = ConvertFile(jobIni, dummy, ref errorDetails, out extractedFilesList);
+                                // Each input's extracted files are added to those of the inputs before.
+                                rc = ConvertFile(jobIni, dummy, ref errorDetails, out var stepExtracted);
+                                if (!stepExtracted.IsNullOrEmpty())
+                                    (extractedFilesList ??= new List<Archive.Entry>()).AddRange(stepExtracted);
                                 break;
                             case "AddWatermark":
                                 jobIni.Add(ini.Clone("Watermark_"));

@@ -990,8 +990,8 @@ namespace TaskLauncher
 
 		/// <summary>
 		/// Converts the file to PDF or to TIFF (for the watermark helper) and prints every output
-		/// file with its own helper chain. Only the last file's result is returned, so an earlier
-		/// failed file can still end in success.
+		/// file with its own helper chain. The first file that no helper prints ends the loop, and
+		/// its result is returned.
 		/// </summary>
 		private Utils.ERetcode CreateRasterPrintAndPrint(string filepath, ITaskProc.Print_DataExchange pde, FileType srcf, 
 			Utils.HelperId cnvHelper, ref List<Tuple<string, FileType, int>> stat, IniFile ini, ref List<string> tempFolders)
@@ -1034,6 +1034,8 @@ namespace TaskLauncher
 					}
 					log.Warning("TL.Error: " + Utils.Func.GetErrorCodeString(rc) + "\nTry another helper\n");
 				} // for helpers
+				if (rc != Utils.ERetcode.rc_Ok)
+					break;
 			} // for files
 			((ITaskProc.CDataExchange)pde).sFile = filepath; // revert
 			return rc;

@@ -71,6 +71,13 @@ namespace FCUtils.Tests
 			Assert.True(back.PdfA);
 			Assert.Equal(MultipageType.Split, back.MultipageType);
 			Assert.Equal(MultipageType.Combine, FormatSaveSettings.FromIni<Pdf_SaveSettings>(new IniFile()).MultipageType);
+
+			// A codec the list offers is kept, and Auto still becomes one that fits the pixel type.
+			var tiff = new Tiff_SaveSettings { Compression = TiffCompression.cmprsPackBits };
+			ini = new IniFile();
+			tiff.Set(ini, tiff.SectionName);
+			Assert.Equal(TiffCompression.cmprsPackBits, FormatSaveSettings.FromIni<Tiff_SaveSettings>(IniFile.FromString(ini.ToString())).Compression);
+			Assert.Equal(TiffCompression.cmprsAdobeFlate, FormatSaveSettings.FromIni<Tiff_SaveSettings>(new IniFile()).Compression);
 		}
 
 		[Fact]

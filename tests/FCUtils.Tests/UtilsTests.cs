@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using TaskProcessor.Communicator;
 using Utils;
+using Utils.Controls;
 using Xunit;
 
 namespace FCUtils.Tests
@@ -56,6 +58,11 @@ namespace FCUtils.Tests
 			Assert.Null(r);
 			Assert.False(PageRangeWrapper.FromString("last11", 10, out r));
 			Assert.False(PageRangeWrapper.FromString("x", 10, out r));
+			// Each "last" token is replaced on its own, whatever else the item holds.
+			Assert.True(PageRangeWrapper.FromString("last-last2", 10, out r));
+			Assert.Equal(new[] { Tuple.Create(8, 10) }, r);
+			Assert.True(PageRangeWrapper.FromString("last1-last10", 20, out r));
+			Assert.Equal(new[] { Tuple.Create(10, 19) }, r);
 		}
 
 		[Fact]
@@ -67,6 +74,25 @@ namespace FCUtils.Tests
 			Assert.Equal("b.doc", cl.GetParams("in", 1, null));
 			Assert.True(cl.HasSwitch("verbose"));
 			Assert.Equal(ERetcode.rc_InvalidParameter, new CmdLineWrapper().Parse(new[] { "bare" }));
+			Assert.Equal(new[] { "a b", @"c\" }, cl.ReadArgs(@"""a b"" c\"));
+		}
+
+		class Flags : Scriptable
+		{
+			public override string Name { get; protected set; } = "flags";
+			public Flags() { AddBool("quiet", false, "q"); AddBool("loud", true, "l"); }
+		}
+
+		[Fact]
+		public void ScriptBoolParamsTakeChoicesAndNumbers()
+		{
+			var f = new Flags();
+			Assert.True(f.FromScriptItem(new ScriptItem { name = "x", @params = new List<string> { "flags", "quiet:1", "loud:0" } }));
+			Assert.True(f.GetBool("quiet"));
+			Assert.False(f.GetBool("loud"));
+			f.FromScriptItem(new ScriptItem { name = "x", @params = new List<string> { "flags", "quiet:no", "loud:yes" } });
+			Assert.False(f.GetBool("quiet"));
+			Assert.True(f.GetBool("loud"));
 		}
 
 		[Fact]
@@ -85,6 +111,13 @@ namespace FCUtils.Tests
 			var names = files.Select(f => LongPath.GetFileName(f.path)).OrderBy(x => x).ToList();
 			Assert.Equal(new List<string> { "a.txt", "c.txt" }, names);
 			Assert.Equal("text a", File.ReadAllText(files[0].path));
+
+			// A new archive over a larger file leaves none of the old bytes behind.
+			File.WriteAllBytes(zip, new byte[300000]);
+			Assert.Equal(ERetcode.rc_Ok, Archive.Create(zip, new List<string> { files[0].path }));
+			Assert.True(new FileInfo(zip).Length < 1000);
+			Assert.Equal(ERetcode.rc_Ok, Archive.ExtractAllToMemory(zip, out var entries));
+			Assert.Equal("text a", Encoding.UTF8.GetString(entries["a.txt"]));
 		}
 
 		[Fact]
@@ -98,6 +131,46 @@ namespace FCUtils.Tests
 			Assert.True(XmlLogger.ReadXmlLogBody(path, out var body, out err), err);
 			Assert.Contains("A=\"e\"", body);
 			Assert.Contains("disk <full>", body.FromSafeXmlElementString());
+			Assert.DoesNotContain("<full>", body);
+		}
+
+		[Fact]
+		public void RewindableXmlReaderTakesOnlyTextBeforeTheFirstChild()
+		{
+			var values = new List<string>();
+			new RewindableXmlReader(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><Log><R A=\"i\"><R A=\"e\">child</R>after</R><R A=\"d\">plain</R></Log>"))
+			{ OnRootNode = x => { if (x.Name == "R") values.Add(x.Name + ":" + x.Value + ":" + x.HasChildren); } }.Parse();
+			Assert.Equal(new List<string> { "R::True", "R:plain:False" }, values);
+		}
+
+		[Fact]
+		public void RecurseSubfoldersItemSavesWithoutMasksAndClonesItsDefault()
+		{
+			var it = new RecurseSubfoldersItem { Section = "S", Name = "Recurse", en_SubfolderExcludeMasks = "Masks", RecurseSubfolders = true, DefaultValue = new Tp_RecurseSubfolders() };
+			var ini = new IniFile();
+			it.SaveToIni(ini);
+			Assert.True(ini.GetBool("S", "Recurse", false));
+			Assert.Equal("", ini.GetString("S", "Masks", null));
+			Assert.False(it.IsDefault);
+			Assert.False(it.Clone().IsDefault);
+		}
+
+		[Fact]
+		public void XmlHelpersHandleByteOrderMarks()
+		{
+			var utf16 = Path.Combine(dir, "u16.xml");
+			File.WriteAllText(utf16, "<?xml version=\"1.0\" encoding=\"utf-16\"?><a><b>x</b></a>", Encoding.Unicode);
+			var txt = Path.Combine(dir, "u16.txt");
+			Assert.True(XmlHelpers.ConvertToPlainText(utf16, txt, out var err, Encoding.UTF8), err);
+			Assert.Equal("x", File.ReadAllText(txt).Trim());
+
+			var utf8 = Path.Combine(dir, "u8.xml");
+			File.WriteAllText(utf8, "<a>y</a>", new UTF8Encoding(false));
+			var outPath = Path.Combine(dir, "u8-16.xml");
+			Assert.True(XmlHelpers.ConvertToUtf16(utf8, outPath, out err), err);
+			var bytes = File.ReadAllBytes(outPath);
+			Assert.Equal(new byte[] { 0xFF, 0xFE }, bytes.Take(2));
+			Assert.Equal("<a>y</a>", Encoding.Unicode.GetString(bytes, 2, bytes.Length - 2));
 		}
 	}
 }

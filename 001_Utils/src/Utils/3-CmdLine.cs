@@ -218,6 +218,8 @@ namespace Utils
 				QuoteChar = c;
 			}
 
+			if (Escaping)
+				CurrentArg.Append('\\');
 			if (CurrentArg.Length > 0 || HasCurrent)
 			{
 				Output.Add(CurrentArg.ToString());
@@ -494,10 +496,10 @@ namespace Utils
 			if (choice != null)
 			{
 				var f = choice.Find(x => x.Item1.Equals(from, StringComparison.InvariantCultureIgnoreCase));
-				// Bool choices map the found Item2 to true when nonzero; an unknown choice reverts
-				// to the default.
+				// Bool choices map the found Item2 to true when nonzero; other text is read as a
+				// number, non zero = true, and anything else reverts to the default.
 				if (defValue.GetType() == typeof(bool)) // it's choice of boolean
-					value = (f != null) ? f.Item2 != 0 : defValue;
+					value = (f != null) ? f.Item2 != 0 : int.TryParse(from, out int n) ? n != 0 : defValue;
 				else // just int
 					value = f?.Item2 ?? defValue;
 				return true;

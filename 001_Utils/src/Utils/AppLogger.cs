@@ -200,9 +200,9 @@ namespace Utils
 					if (it.DisplayName.StartsWith("---"))
 						continue;
 
-					// The heading is written only when the group's first item is reached. If that
-					// item starts with "---", it is skipped and the group has no heading.
-					if (it == g.First())
+					// The heading is written when the group's first item that is not skipped is
+					// reached.
+					if (it == g.First(x => !x.DisplayName.StartsWith("---")))
 					{
 						sb.Append("<<Span Background=\"LightGray\">>   ");
 						if (!it.SubGroup1.IsNullOrEmpty())

@@ -75,8 +75,8 @@ namespace Utils
       {
         try
         {
-          RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rview);
-          rk = rk.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
+          using RegistryKey rkBase = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rview);
+          using RegistryKey rk = rkBase.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
           if (rk != null)
           {
             string[] subkeys = rk.GetSubKeyNames();
@@ -86,18 +86,17 @@ namespace Utils
               {
                 try
                 {
-                  // rk is replaced here, so a failed entry's later iterations would open from the
-                  // Ghostscript key, not from Uninstall.
-                  rk = rk.OpenSubKey(sk);
-                  if (rk != null)
+                  // Each entry is opened from Uninstall into its own key.
+                  using RegistryKey gk = rk.OpenSubKey(sk);
+                  if (gk != null)
                   {
-                    string sver = rk.GetValue("DisplayVersion") as string;
+                    string sver = gk.GetValue("DisplayVersion") as string;
                     if (sver != null)
                     {
                       // A failed parse sets dvers to zero.
                       decimal.TryParse(sver, NumberStyles.Any, CultureInfo.InvariantCulture, out dvers);
                     }
-                    path = rk.GetValue("UninstallString") as string;
+                    path = gk.GetValue("UninstallString") as string;
                     // Quotes are trimmed only at the ends; a string with arguments after the
                     // quoted path keeps them before the last backslash cut.
                     path = path.Trim(new char[] { '\"' });
@@ -542,9 +541,9 @@ namespace Utils
                   }
                   if (string.IsNullOrEmpty(ver))
                   {
-                    // version already prints as "major.minor", so the minor appears twice here,
-                    // for example "Autodesk AutoCAD 17.5.5 Unknown version".
-                    fullname = string.Format("{0} {1}.{2} Unknown version", name, version, diMinor);
+                    // version already prints as "major.minor", for example "Autodesk AutoCAD 17.5
+                    // Unknown version".
+                    fullname = string.Format("{0} {1} Unknown version", name, version);
                   }
                   else
                   {
@@ -575,13 +574,13 @@ namespace Utils
             case AppId.EDrawings:
               {
                 int ver;
-                // Majors 27 and 28 map to named years; any other major n is shown as 2000 + n, so
-                // 26 gives 2026.
+                // Majors 27 and 28 map to named years; any other major n is shown as 1992 + n, in
+                // line with them, so 26 gives 2018.
                 switch ((int)dvers)
                 {
                   case 27: ver = 2019; break;
                   case 28: ver = 2020; break;
-                  default: ver = 2000 + (int)dvers; break;
+                  default: ver = 1992 + (int)dvers; break;
                 }
                 fullname = string.Format("{0} {1}", name, ver);
                 break;

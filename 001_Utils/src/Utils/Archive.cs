@@ -130,7 +130,11 @@ namespace Utils
 				tempFolderPath = tempFolderPath.Replace("%temp%", LongPath.GetTempPath());
 
 			var outFolder = Func.GetUniqueFolder(tempFolderPath, "a2f", true);
-			return ExtractFileTo(arcFilepath, file, outFolder, out resultFilepath, efp);
+			var ret = ExtractFileTo(arcFilepath, file, outFolder, out resultFilepath, efp);
+			// A failed extraction leaves no path by which the caller could remove the folder.
+			if(ret != ERetcode.rc_Ok)
+				Func.DeleteFolder(outFolder);
+			return ret;
 		}
 
 
@@ -193,7 +197,7 @@ namespace Utils
 								using(var za = e.OpenEntryStream())
 								{
 									var buf = new byte[length];
-									za.Read(buf, 0, length);
+									ReadFully(za, buf, length);
 									using(FileStream zb = LongFile.Open(resultFilepath2, IO.FileMode.Create, IO.FileAccess.Write, IO.FileShare.None))
 									{
 										zb.Write(buf, 0, length);
@@ -447,7 +451,7 @@ namespace Utils
 					using(var s = e.OpenEntryStream())
 					{
 						var buf = new byte[e.Size];
-						var bytesRead = s.Read(buf, 0, (int)e.Size);
+						var bytesRead = ReadFully(s, buf, (int)e.Size);
 						if(bytesRead != (int)e.Size)
 						{
 							throw new ArchiveException("Read() failed");
@@ -563,7 +567,7 @@ namespace Utils
 		{
 			try
 			{
-				using(var stream = File.OpenWrite(arcFilepath))
+				using(var stream = File.Create(arcFilepath))
 				{
 					using(var writer = WriterFactory.Open(stream, ArchiveType.Zip, CompressionType.Deflate))
 					{
@@ -581,6 +585,14 @@ namespace Utils
 			return ERetcode.rc_FileIOError;
 		}
 
+
+		// A stream may return fewer bytes than asked for in one Read.
+		private static int ReadFully(IO.Stream s, byte[] buf, int count)
+		{
+			int total = 0;
+			for (int n; total < count && (n = s.Read(buf, total, count - total)) > 0; total += n) { }
+			return total;
+		}
 
 		private static ERetcode Exception2Retcode(Exception e)
 		{
@@ -679,7 +691,7 @@ namespace Utils
 					}
 
 					string resultFilepath;
-					ret = ExtractFileToTemp(arcFilepath, a.path, tempFolderPath, out resultFilepath, new ExtractFileParam { srcPwd = srcPwd });
+					ret = ExtractFileToTemp(arcFilepath, a.path, tempFolderPath, out resultFilepath, new ExtractFileParam { srcPwd = srcPwd, duplicateIndex = a.duplicateIndex });
 					if(ret == ERetcode.rc_Ok)
 					{
 						List<Entry> nestedDocFiles;

@@ -8,6 +8,7 @@ namespace Utils
     private const string classNamePrefix = "TaskLauncher_FakeWnd_";
     private NativeMethods.WndProc thisWndProc;
     private IntPtr hWnd = IntPtr.Zero;
+    private string className;
 
     public delegate IntPtr WndProcHook(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled);
     public WndProcHook Hook { get; set; }
@@ -32,6 +33,8 @@ namespace Utils
       if (hWnd != IntPtr.Zero) {
         NativeMethods.DestroyWindow(hWnd);
         hWnd = IntPtr.Zero;
+        // Each window has its own class, so the class goes with it.
+        NativeMethods.UnregisterClass(className, System.Runtime.InteropServices.Marshal.GetHINSTANCE(GetType().Module));
         // The delegate is dropped only after the window is destroyed, so no message can arrive
         // through a released pointer.
         thisWndProc = null;
@@ -44,7 +47,7 @@ namespace Utils
       if (hWnd != IntPtr.Zero)
         return hWnd;
       var hInst = System.Runtime.InteropServices.Marshal.GetHINSTANCE(GetType().Module);
-      var cn = classNamePrefix + classNo++;
+      var cn = className = classNamePrefix + classNo++;
       // Reusing an already registered name is accepted. Each call also takes a fresh class number,
       // so names from earlier instances are not reused.
       if (RegisterClass(hInst, cn) == 0 && System.Runtime.InteropServices.Marshal.GetLastWin32Error() != 1410) // ERROR_CLASS_ALREADY_EXISTS

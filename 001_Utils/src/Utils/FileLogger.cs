@@ -269,6 +269,9 @@ namespace Utils
                 // FileShare.Read lets other processes read the log while it is written. It also
                 // blocks a second writer.
                 this._file = new FileStream(path, mode, FileAccess.ReadWrite, FileShare.Read);
+                // Appending writes after the existing entries.
+                if (mode == FileMode.Open)
+                    this._file.Seek(0, SeekOrigin.End);
                 this.Path = path;
                 this.startTime = DateTime.Now;
             }
@@ -289,9 +292,13 @@ namespace Utils
                 // still need it.
                 string path = this.Path;
 
-                try { this._file!.Close(); } catch { }
+                // Under the write lock, so a write in progress on another thread ends first.
+                lock (this._writeLock)
+                {
+                    try { this._file!.Close(); } catch { }
 
-                this._file = null;
+                    this._file = null;
+                }
                 this.Path = "";
 
                 if (this.RemoveAtExit)

@@ -336,7 +336,8 @@ namespace Utils
 
 		public static string RemoveLast(this string s) => s.IsNullOrEmpty() ? s : s.Substring(0, s.Length - 1);
 
-		// Characters XML element text can't hold are written as _xHHHH_, and '_' itself as _x005F_.
+		// Characters XML element text can't hold are written as _xHHHH_, and '_' itself as _x005F_;
+		// '&', '<' and '>' become entities, so the text never reads as markup.
 		public static string ToSafeXmlElementString(this string s)
 		{
 			if (s == null)
@@ -346,6 +347,8 @@ namespace Utils
 			{
 				if (c == '_' || (c < 0x20 && c != '\t' && c != '\n' && c != '\r') || c == 0xFFFE || c == 0xFFFF || char.IsSurrogate(c))
 					sb.Append("_x").Append(((int)c).ToString("X4")).Append('_');
+				else if (c == '&' || c == '<' || c == '>')
+					sb.Append(c == '&' ? "&amp;" : c == '<' ? "&lt;" : "&gt;");
 				else
 					sb.Append(c);
 			}
@@ -353,7 +356,8 @@ namespace Utils
 		}
 
 		public static string FromSafeXmlElementString(this string s)
-			=> s == null ? null : Regex.Replace(s, "_x([0-9A-Fa-f]{4})_", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+			=> s == null ? null : Regex.Replace(s, "_x([0-9A-Fa-f]{4})_", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString())
+				.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
 
 		public static long FromBase64StringUrlSafeToLong(this string s)
 		{

@@ -288,7 +288,7 @@ namespace Utils
 				if (containerName == null)
 					containerName = container + '.';
 				else
-					containerName = containerName + '.' + container + '.';
+					containerName = containerName + container + '.';
 			}
 			// Each call appends to srcFilepath, so extracted names accumulate across calls on the
 			// same instance.
@@ -373,7 +373,7 @@ namespace Utils
 				new Tuple<string, string>("time(HH)", T._("Hour")),
 				new Tuple<string, string>("time(mm)", T._("Minute")),
 				new Tuple<string, string>("time(ss)", T._("Second")),
-				new Tuple<string, string>("time(ms)", T._("MSec")),
+				new Tuple<string, string>("time(fff)", T._("MSec")),
 			}
 			),
 		};

@@ -81,6 +81,8 @@ namespace Utils
 		public static extern IntPtr LoadCursor(IntPtr hInstance, int cursorName);
 		[DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 		public static extern ushort RegisterClassEx(ref WNDCLASSEX wcex);
+		[DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+		public static extern bool UnregisterClass(string className, IntPtr instance);
 		#endregion
 
 		#region system

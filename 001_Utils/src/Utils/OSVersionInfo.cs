@@ -146,7 +146,7 @@ namespace Utils
                     {
                         buildNumber = osInfo.Version.Revision;
                         var revision = $"{buildNumber}";
-                        if(revision == "2222A")
+                        if(revision == "2222") // 4.10.2222 A
                         {
                             VersionNumber = WinVersion.Win98_SE;
                         }
@@ -231,7 +231,7 @@ namespace Utils
                             {
                                 VersionNumber = WinVersion.Win81;
                             }
-                            else if(ver == 3) //VER_NT_SERVER
+                            else // VER_NT_SERVER or VER_NT_DOMAIN_CONTROLLER
                             {
                                 VersionNumber = WinVersion.Win2012_R2;
                             }

@@ -36,12 +36,12 @@ namespace Utils
               // yields "0", which the positive-number check below rejects.
               if (offs > pages)
                 return false;
-              // Replaces every occurrence of this token in the item, and each pass removes at
-              // least one "last", so the loop ends. With 10 pages, "last2" becomes "8".
-              r = r.Replace(r.Substring(k, len), (pages - offs).ToString());
+              // Replaces this token only, and each pass removes one "last", so the loop ends.
+              // With 10 pages, "last2" becomes "8".
+              r = r.Substring(0, k) + (pages - offs) + r.Substring(k + len);
             }
             else // last
-              r = r.Replace("last", pages.ToString());
+              r = r.Substring(0, k) + pages + r.Substring(k + 4);
           }
           if (r.Contains('-')) {
             var t = r.Split(new char[] { '-' });

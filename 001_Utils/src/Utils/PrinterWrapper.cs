@@ -100,8 +100,8 @@ namespace Utils
 				// and its size matches the earlier query.
 				int ret = NativeMethods.DocumentProperties(hWnd, IntPtr.Zero, printerName, pDM, IntPtr.Zero, NativeMethods.DM_IN_PROMPT | NativeMethods.DM_OUT_BUFFER);
 				// From here a Cancel is not an error: the method returns false with printerError
-				// left false.
-				printerError = false;
+				// left false. A negative result is a failure of the call itself.
+				printerError = ret < 0;
 				if (ret == NativeMethods.IDOK)
 				{
 					outDevmode = new byte[nBytesDM]; Marshal.Copy(pDM, outDevmode, 0, nBytesDM);
@@ -118,9 +118,10 @@ namespace Utils
 		public static bool IsPrinterSpoolerRunning()
 		{
 			uint nPrinters = 0, nBytes = 0;
-			// Only the size probe is done; with a zero-length buffer the call fails when printers
-			// exist, so the result says more about the spooler answering than about printers.
-			return NativeMethods.EnumPrinters(NativeMethods.PrinterEnumFlags.PRINTER_ENUM_LOCAL | NativeMethods.PrinterEnumFlags.PRINTER_ENUM_CONNECTIONS, null, (uint)4 /*PRINTER_INFO_4*/, IntPtr.Zero, 0, ref nBytes, ref nPrinters);
+			// Only the size probe is done; with a zero-length buffer the call fails with
+			// ERROR_INSUFFICIENT_BUFFER when printers exist, which also means the spooler answered.
+			return NativeMethods.EnumPrinters(NativeMethods.PrinterEnumFlags.PRINTER_ENUM_LOCAL | NativeMethods.PrinterEnumFlags.PRINTER_ENUM_CONNECTIONS, null, (uint)4 /*PRINTER_INFO_4*/, IntPtr.Zero, 0, ref nBytes, ref nPrinters)
+				|| Marshal.GetLastWin32Error() == 122 /*ERROR_INSUFFICIENT_BUFFER*/;
 		}
 
 		//////////////////////////////////////////////////////////////////////////////
@@ -395,7 +396,7 @@ namespace Utils
 			catch { }
 			finally
 			{
-				if (ptrDevmode != IntPtr.Zero) NativeMethods.GlobalUnlock(ptrDevmode);
+				if (ptrDevmode != IntPtr.Zero) NativeMethods.GlobalUnlock(hDevmode);
 			}
 			return null;
 		}

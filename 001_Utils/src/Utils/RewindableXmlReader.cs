@@ -139,15 +139,16 @@ namespace Utils
 						if (!bsValue.IsEmpty())
 						{
 							Value = bsValue.ToArray().FromUtf8ToUnicodeString().Trim();
-							bEnd = true;
 						}
+						bEnd = true;
 						UngetByte();
 						// The absolute stream offset is stream position minus unread buffered
-						// bytes; the first '<' after the start tag marks where children begin.
-						if (startChildrenPos == 0) startChildrenPos = ins.Position - blen + bpos;
+						// bytes (for a byte array, the index); the first '<' after the start tag
+						// marks where children begin.
+						if (startChildrenPos == 0) startChildrenPos = (ins?.Position ?? blen) - blen + bpos;
 						// This is updated at every tag, so it ends at the node's own closing tag,
 						// the end of the children range.
-						endChildrenPos = ins.Position - blen + bpos;
+						endChildrenPos = (ins?.Position ?? blen) - blen + bpos;
 						s = GetBetweenBrackets();
 						if (s == null) throw new Exception("Bad Xml");
 						if (s.StartsWith("/"))

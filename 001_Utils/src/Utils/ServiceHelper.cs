@@ -16,7 +16,7 @@ namespace Utils
     {
         public static void StartService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
             try
             {
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
@@ -33,16 +33,13 @@ namespace Utils
         }
         public static void ShutdownService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
             try
             {
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
 
-                // Close only releases this controller's handle and sends no stop request, so the
-                // wait below succeeds only if the service reaches Stopped by some other means
-                // within the timeout.
-                service.Close();
+                service.Stop();
                 service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
             }
             catch (Exception)
@@ -52,7 +49,7 @@ namespace Utils
         }
         public static void StopService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
             try
             {
                 TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
@@ -67,7 +64,7 @@ namespace Utils
         }
         public static void RestartService(string serviceName, int timeoutMilliseconds)
         {
-            ServiceController service = new ServiceController(serviceName);
+            using ServiceController service = new ServiceController(serviceName);
             try
             {
                 // Environment.TickCount is read before Stop so that the remaining-time calculation
@@ -95,8 +92,7 @@ namespace Utils
             }
         }
         /// <summary>
-        /// Names are compared with ==, so the match is case-sensitive even though the service
-        /// control manager treats service names case-insensitively.
+        /// Names are compared ignoring case, as the service control manager does.
         /// </summary>
         public static bool IsServiceInstalled(string serviceName)
         {
@@ -105,7 +101,7 @@ namespace Utils
 
             // try to find service name
             foreach (ServiceController service in services)
-                if (service.ServiceName == serviceName)
+                if (string.Equals(service.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase))
                     return true;
 
             return false;
@@ -386,14 +382,16 @@ namespace Utils
                 uint dwBytesNeeded;
                 if (!NativeMethods.QueryServiceConfig(sv_handle, buffer, (uint)size, out dwBytesNeeded))
                 {
-                    // That failure is accepted here: only dwStartType is read afterwards. Note
-                    // that PtrToStructure then marshals string pointers from a buffer the call may
-                    // not have filled.
+                    // That failure asks again with a buffer of the size the call reported.
                     if (Marshal.GetLastWin32Error() != NativeMethods.ERROR_INSUFFICIENT_BUFFER || dwBytesNeeded == 0)
                     {
                         errorDetails = Win32.SysErrorMessage(Marshal.GetLastWin32Error());
                         return -1;
                     }
+                    NativeMethods.LocalFree(buffer);
+                    buffer = NativeMethods.LocalAlloc(0, (IntPtr)dwBytesNeeded);
+                    if (!NativeMethods.QueryServiceConfig(sv_handle, buffer, dwBytesNeeded, out dwBytesNeeded))
+                        return -1;
                 }
                 var serviceConfig = Marshal.PtrToStructure(buffer, typeof(NativeMethods.QUERY_SERVICE_CONFIG));
                 NativeMethods.QUERY_SERVICE_CONFIG c = (NativeMethods.QUERY_SERVICE_CONFIG)serviceConfig;
@@ -862,9 +860,8 @@ namespace Utils
                 log?.Ok("SK2 open ok");
                 for (int i = 0; i < astr.Length; i++)
                 {
-                    // Because of the && short-circuit, once one check fails, later variables,
-                    // including those in the CurrentUser pass, are no longer checked or repaired.
-                    ok = ok && CheckEnvironmentVariable(@"System\CurrentControlSet\Control\Session Manager\Environment", astr[i]);
+                    // Every variable is checked and repaired, even after an earlier one failed.
+                    ok = CheckEnvironmentVariable(@"System\CurrentControlSet\Control\Session Manager\Environment", astr[i]) && ok;
                 }
             }
             else
@@ -881,7 +878,7 @@ namespace Utils
                 log?.Ok("Env open ok");
                 for (int i = 0; i < astr.Length; i++)
                 {
-                    ok = ok && CheckEnvironmentVariable(@"Environment", astr[i]);
+                    ok = CheckEnvironmentVariable(@"Environment", astr[i]) && ok;
                 }
             }
             else

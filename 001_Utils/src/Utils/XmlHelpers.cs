@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 
@@ -100,8 +101,8 @@ namespace Utils
             {
                 var xmlDoc = new XmlDocument();
                 // This parse only reads the declared encoding, and the DTD is ignored.
-                XmlReader xRead = XmlReader.Create(filepath, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore });
-                xmlDoc.Load(xRead);
+                using (XmlReader xRead = XmlReader.Create(filepath, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
+                    xmlDoc.Load(xRead);
 
                 string encodingName = null;
                 if(xmlDoc.FirstChild.NodeType == XmlNodeType.XmlDeclaration)
@@ -134,10 +135,10 @@ namespace Utils
                     offset = 3;
                 }
 
-                // Data that starts with FF FE is returned unchanged, keeping its BOM whatever
-                // writeBOM says.
+                // Data that starts with FF FE is returned unchanged, with its BOM only when
+                // writeBOM asks for one.
                 if(encoding == Encoding.Unicode) //Only in the rare case the xml stream is starting with the BOM
-                    return data;
+                    return writeBOM ? data : data.Skip(2).ToArray();
 
                 data = Encoding.Convert(encoding, Encoding.Unicode, data, offset, data.Length - offset);
                 // The name is matched case-sensitively as written in the declaration, and only its
@@ -163,6 +164,8 @@ namespace Utils
                         data = ms.ToArray();
                     }
                 }
+                else if(writeBOM)
+                    data = new byte[] { 0xFF, 0xFE }.Concat(data).ToArray();
 
                 return data;
             }

@@ -213,6 +213,9 @@ namespace Utils
 					wri.Write("Specified logfile was removed/renamed\n");
 				} else {
 					byte[] buf = new byte[1024];
+					// One decoder for all chunks keeps a character split between two chunks whole.
+					var dec = Encoding.UTF8.GetDecoder();
+					var cbuf = new char[buf.Length];
 					fs.Position = pos0;
 					// The range must fit in an int. Example: pos0=100, pos1=2148 gives 2048 bytes,
 					// read as two 1024-byte chunks; the third request asks for 0 bytes, reads 0
@@ -223,7 +226,7 @@ namespace Utils
 						int nBytesRead = fs.Read(buf, 0, count);
 						if(nBytesRead==0) { break; }
 						sizeToRead -= count;
-						wri.Write( Encoding.UTF8.GetString(buf, 0, nBytesRead) );
+						wri.Write(cbuf, 0, dec.GetChars(buf, 0, nBytesRead, cbuf, 0));
 					}
 				}
 				wri.Write("</Log>");

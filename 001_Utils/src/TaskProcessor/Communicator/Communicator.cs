@@ -873,8 +873,8 @@ namespace TaskProcessor.Communicator
                     
                     OnFillGlobalSettings(globalSettings);
                     // rc_Cancel returns at once without OnAbnormalExit. Other failures are
-                    // reported, then ret falls through and stops the command in SendCommand,
-                    // unless a pending settings refresh below overwrites it.
+                    // reported, then ret falls through and stops the command in SendCommand; a
+                    // pending settings refresh below waits for a worker that has its settings.
                     if ((ret = Execute(globalSettings.ToString(), out var err)) != ERetcode.rc_Ok)
                     {
                         if (ret == ERetcode.rc_Cancel)
@@ -887,16 +887,17 @@ namespace TaskProcessor.Communicator
                     }
                 }
 
-                // The flag is cleared before sending, so a failed send of the loading settings is
-                // not retried on the next command.
-                if (refreshExecutorSettings)
+                // The flag is cleared before sending and set again when the send fails, so the
+                // loading settings are retried on the next command.
+                if (ret == ERetcode.rc_Ok && refreshExecutorSettings)
                 {
                     refreshExecutorSettings = false;
                     var loadingSettings = new Utils.IniFile();
                     OnFillLoadingSettings(loadingSettings);
-                    // This overwrites the ret from the global-settings step, so the settings
-                    // refresh result decides whether the command proceeds.
+                    // The settings refresh result decides whether the command proceeds.
                     ret = loadingSettings.IsEmpty() ? ERetcode.rc_Ok : Execute(loadingSettings.ToString(), out _);
+                    if (ret != ERetcode.rc_Ok)
+                        refreshExecutorSettings = true;
                 }
 
                 return ret;

@@ -159,7 +159,8 @@ namespace TaskProcessor.Communicator
                         return ERetcode.rc_ConnectFailed;
                     }
                 }
-                while (!ReadyForWork);   // check state until tech_lib not respond
+                // asks again until the worker answers
+                while (!ReadyForWork || (int)NativeMethods.SendMessage(executorHWND, NativeMethods.WorkerMsg.MSG_ARE_U_THERE, masterHWND, IntPtr.Zero) != ARE_U_THERE_ANSWER);
                 log?.Ok("TLC.Reload");
             }
 
@@ -171,6 +172,7 @@ namespace TaskProcessor.Communicator
             // Stays as "terminated unexpectedly" unless a final reply arrives, so a worker that
             // dies mid-job is reported as such.
             jobResultRc = ERetcode.rc_PluginTerminatedUnexpectedly;
+            jobResult = null;
             callbackDataRecieved = false;
             ErrorDetails = "";
 
@@ -410,6 +412,7 @@ namespace TaskProcessor.Communicator
                     if ((waitTime += 4) > 40000)
                     {
                         log?.Error($"TLC. <-> TL 1-st connection timeout: {40000 /* total waitConnectionTimeout */} msec");
+                        ForceCloseProcess();
                         return rc = ERetcode.rc_PluginNotResponding;
                     }
                 }

@@ -183,6 +183,8 @@ namespace TaskProcessor.Communicator
                                from.GetInt(section, "MultipageType", (int)Utils.MultipageType.Combine),
                                (int)Utils.MultipageType.Combine,
                                LocalizedEnums.NamesOf<Utils.MultipageType>(LocalizedEnums.GetNameOf_MultipageType));
+            if (SplitStep != null)
+                lst.AddInt(null, section, "SplitStep", T._("Split step"), from.GetInt(section, "SplitStep", 1), 1);
             if (InsertTo != null)
                 lst.AddInt(null, section, "InsertTo", T._("Page index to insert"), from.GetInt(section, "InsertTo", -1), -1);
             if (CombineFile != null)

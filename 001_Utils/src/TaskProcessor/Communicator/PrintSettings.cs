@@ -529,7 +529,8 @@ namespace TaskProcessor.Communicator
                         });
                 }
             }
-            // Flat per-type entries are read after the blob, using the section passed in.
+            // Flat per-type entries are read after the blob, using the section passed in, and
+            // override its entry for the same type.
             ini.EnumNames(section, "SetHelper_")?.ForEach(
                 name =>
                 {
@@ -553,7 +554,7 @@ namespace TaskProcessor.Communicator
                             {
                                 if (helper != availableHelpers[0] || !writeToRegistry)
                                 {
-                                    helperPreferences.Add(ft, new Tuple<HelperId, bool>(helper, writeToRegistry));
+                                    helperPreferences[ft] = new Tuple<HelperId, bool>(helper, writeToRegistry);
                                 }
                             }
                         }

@@ -93,7 +93,7 @@ namespace TaskProcessor.Communicator {
 				rc = SendCommand(ini);
 				r?.AddRawXml(logTL_Filepath);
 				if (rc == ERetcode.rc_Ok) {
-					log.Ok("Print Ok");
+					log?.Ok("Print Ok");
 					if (pfp != null) {
 						// Printed file sections "F_0".."F_n-1" are read from the reply, which
 						// SendCommand writes back into the same ini.
@@ -114,7 +114,7 @@ namespace TaskProcessor.Communicator {
 						r?.AddRawXml(logTP_Filepath, "Crash log:");
 						Func.DeleteFile(logTP_Filepath);
 					}
-					log.Error("Error: \"" + Func.GetErrorCodeString(rc) + "\"");
+					log?.Error("Error: \"" + Func.GetErrorCodeString(rc) + "\"");
 				}
 				Func.DeleteFile(logTL_Filepath);
 			}
@@ -157,7 +157,7 @@ namespace TaskProcessor.Communicator {
 
 						var item = new StatisticPrnItem {
 							srcFilepath =  flist.GetString(sectionName, "SrcFilepath"),
-							filepath =  flist.GetString(sectionName, "SrcFilepath"),
+							filepath =  flist.GetString(sectionName, "Path"),
 							pdfFilepath = outf,
 							srcf = srcf,
 							printedPages = printedPages,
@@ -171,9 +171,8 @@ namespace TaskProcessor.Communicator {
 					}
 					if (failedFiles?.Count > 0) {
 						log?.Warning($"{printedFiles?.Count ?? 0} file(s) printed sucessfully, {failedFiles.Count} failed");
-						// Dereferenced without a null check; this line only runs after
-						// RedirectOutputTo returned a record.
-						r.attr = "w";
+						// r is null when no log is attached.
+						if (r != null) r.attr = "w";
 					}
 					else
 						log?.Ok("Ok");

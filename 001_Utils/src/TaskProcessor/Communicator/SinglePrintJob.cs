@@ -55,10 +55,11 @@ namespace TaskProcessor.Communicator {
 					return ERetcode.rc_FileListIsEmpty;
 				var lstEmb = resIni.GetStringEntriesList("Result", "E_");
 				int bPIdx = 0;
-				// With attachments first, the main document (index 0) is swapped to the end, and
-				// bPIdx follows it so the cover and source names still go to the main document.
-				if (tpp.ps.printAttachments == PrintAttachments.BeforeMainDocument && lst.Count > 1)
-					Func.Swap(lst, 0, bPIdx = lst.Count - 1);
+				// With attachments first, the main document (index 0) is moved to the end, the
+				// attachments keeping their order, and bPIdx follows it so the cover and source
+				// names still go to the main document.
+				if (tpp.ps.printAttachments == PrintAttachments.BeforeMainDocument && lst.Count > 1) {
+					lst.Add(lst[0]); lst.RemoveAt(0); bPIdx = lst.Count - 1; }
 				for (int i = 0; i < lst.Count; i++) {
 					if (tpp.PrintCoverPage) {
 						rc = CreateCoverPage(lst[i], bPIdx == i ? filepath : null, htmlTemplate, separateSettings);

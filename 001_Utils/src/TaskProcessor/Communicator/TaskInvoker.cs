@@ -260,14 +260,7 @@ namespace TaskProcessor.Communicator
 				foreach (string name in names)
 				{
 					List<string> values = from.GetStringList("Convert", name);
-					string v = name + "=";
-					foreach (string e in values)
-					{
-						v += '\"' + e + '\"';
-						// Comparing by value, not position, means a helper that repeats the last
-						// value gets no comma after it.
-						if (e != values.Last()) v += ",";
-					}
+					string v = name + "=" + string.Join(",", values.Select(e => '\"' + e + '\"'));
 					preferences.Add(v);
 				}
 			}
@@ -1000,7 +993,7 @@ namespace TaskProcessor.Communicator
 				else
 				{
 					log?.Error($"{outFileType} doesn't support for saving\n");
-					return ERetcode.rc_UnsupportedFileType;
+					return rc = ERetcode.rc_UnsupportedFileType;
 				}
 
 				// PDF save settings are sent for every other output type too, since the worker may

@@ -90,9 +90,8 @@ namespace TaskProcessor.Communicator
         }
 
         /// <summary>
-        /// Puts Compression into a combination that fits the pixel type. Codecs outside the switch
-        /// are replaced and the method returns early, so the mono/colour check below runs only for
-        /// listed codecs.
+        /// Puts Compression into a combination that fits the pixel type. Auto is replaced and the
+        /// method returns early, so the mono/colour check below runs only for the chosen codecs.
         /// </summary>
         protected override void Validate()
         {
@@ -101,6 +100,10 @@ namespace TaskProcessor.Communicator
 
             switch (Compression)
             {
+                case TiffCompression.cmprsNone:
+                case TiffCompression.cmprsCCITTRLEW:
+                case TiffCompression.cmprsPackBits:
+                case TiffCompression.cmprsJbig:
                 case TiffCompression.cmprsCCITTRLE:
                 case TiffCompression.cmprsFAX_T4:
                 case TiffCompression.cmprsFAX_T6:
@@ -111,9 +114,7 @@ namespace TaskProcessor.Communicator
                 case TiffCompression.cmprsFlate:
                     break;
                 default:
-                    // Auto, None, word-aligned CCITT RLE, PackBits and JBIG all land here, even
-                    // though the list offers them. Mono becomes Fax4 and everything else becomes
-                    // Flate.
+                    // Auto lands here: mono becomes Fax4 and everything else becomes Flate.
                     Compression = (PixelType == PixelType.PT_MONO) ? TiffCompression.cmprsFAX_T6 : TiffCompression.cmprsAdobeFlate;
                     return;
             }

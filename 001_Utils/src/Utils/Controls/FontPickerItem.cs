@@ -65,9 +65,8 @@ namespace Utils.Controls
 				this.Underline = src.Underline;
 				this.TextColor = src.TextColor;
 				this.SizeUnit = src.SizeUnit;
-				// DefaultFont must already exist on this item, because it is assigned into, not
-				// replaced.
-				this.DefaultFont.Assign(src.DefaultFont);
+				// A copy, so the clone's default does not change with the source's.
+				this.DefaultFont = src.DefaultFont?.Clone();
 			}
 		}
 	}

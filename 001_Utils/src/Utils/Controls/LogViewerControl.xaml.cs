@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Markup;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Globalization;
@@ -80,9 +81,12 @@ namespace Utils.Controls
          Bottom_tab.SelectedIndex = 0;
     }  
 
+    // Restores only the markup that AppLogger writes as <<Bold>> or <<Span Background="...">>; any
+    // other escaped text stays text, so no log content is read as XAML.
+    private static readonly Regex FlowDocTag = new Regex("&lt;&lt;(/?(?:Bold|Span(?: Background=\"\\w+\")?))&gt;&gt;");
     private string RestoreFlowDocSyntax(string str)
     {
-      return str.Replace("&lt;&lt;",  "<").Replace("&gt;&gt;", ">");
+      return FlowDocTag.Replace(str, "<$1>");
     }
     void ShowDetails(LogEntry le)
     {
@@ -108,7 +112,7 @@ namespace Utils.Controls
             if(twoColumns.Length == 2)
               strb.Append("<TableRow><TableCell><Paragraph>" + twoColumns[0] + "</Paragraph></TableCell><TableCell><Paragraph>" + twoColumns[1] + "</Paragraph></TableCell></TableRow>");
             else
-              strb.Append("<TableRow><TableCell><Paragraph></Paragraph></TableCell><TableCell><Paragraph>" + line.Replace("&lt;&lt;",  "<").Replace("&gt;&gt;", ">") + "</Paragraph></TableCell></TableRow>");
+              strb.Append("<TableRow><TableCell><Paragraph></Paragraph></TableCell><TableCell><Paragraph>" + RestoreFlowDocSyntax(line) + "</Paragraph></TableCell></TableRow>");
           }
           strb.Append("</TableRowGroup></Table>");
         }
@@ -194,7 +198,7 @@ namespace Utils.Controls
       Stream file = null;
       try
       {
-        rootRecords = totalRecords = dbgRecords = successRecords = errorRecords = warnRecords = infoRecords = fatalRecords = traceRecors = 0;
+        rootRecords = totalRecords = dbgRecords = successRecords = errorRecords = warnRecords = infoRecords = fatalRecords = traceRecors = maxMessageLen = 0;
 
         LW.ItemsSource = null;
         LogEntries.Clear();

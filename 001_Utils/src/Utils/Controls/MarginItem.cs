@@ -51,6 +51,7 @@ namespace Utils.Controls
 				this.Top = src.Top;
 				this.Right = src.Right;
 				this.Bottom = src.Bottom;
+				this.DefaultMargins = src.DefaultMargins;
 			}
 		}
 	}

@@ -42,6 +42,7 @@ namespace Utils.Controls
 			{
 				// The paper object is shared with the source, not copied.
 				this.PaperSize = src.PaperSize;
+				this.DefaultPaperSize = src.DefaultPaperSize;
 				this.Unit = src.Unit;
 				this.DefaultRbtVisibility = src.DefaultRbtVisibility;
 			}

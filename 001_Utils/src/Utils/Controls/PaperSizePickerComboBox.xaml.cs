@@ -44,6 +44,8 @@ namespace Utils.Controls
 		{
             // The template parts only exist once the template is applied, so these lookups run on
             // Loaded and not in the constructor. FindName fails if a part is renamed in the XAML.
+            // A later Loaded (the control hidden and shown again) finds them set up already.
+            if (PaperFormats_cbx != null) return;
             cbp.Set(PaperSizePickerCombo, "Popup", "DropDown");
             PaperWidth_edt = PaperSizePickerCombo.Template.FindName("PaperWidth_edt", PaperSizePickerCombo) as TextBox;
             PaperHeight_edt = PaperSizePickerCombo.Template.FindName("PaperHeight_edt", PaperSizePickerCombo) as TextBox;
@@ -70,7 +72,8 @@ namespace Utils.Controls
             PaperSize = PaperSize;
 		}
 
-        public static readonly DependencyProperty PaperSizeProperty = DependencyProperty.Register("PaperSize", typeof(Paper.PD), typeof(PaperSizePickerComboBox), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty PaperSizeProperty = DependencyProperty.Register("PaperSize", typeof(Paper.PD), typeof(PaperSizePickerComboBox), new UIPropertyMetadata(null, (d, e) => ((PaperSizePickerComboBox)d).PaperSize = (Paper.PD)e.NewValue));
+        // A change through a binding goes through the setter too, by the callback above.
         public Paper.PD PaperSize
         {
             get { return (Paper.PD)GetValue(PaperSizeProperty); }
@@ -79,7 +82,8 @@ namespace Utils.Controls
                 SetValue(PaperSizeProperty, value);
                 Text = value?.ToString() ?? "";
                 // A null size is stored, but the dialog fields keep their previous contents.
-                if (value == null) return;
+                // Before Loaded the fields do not exist yet; Loaded runs this setter again.
+                if (value == null || PaperFormats_cbx == null) return;
                 // A Default size has no fixed dimensions. Setting both to -1 changes the object
                 // that was passed in.
                 if (value.format == Paper.Format.Default)

@@ -36,7 +36,7 @@ namespace Utils.Controls
 						if (hide)
 							parts.ForEach(x => { res += Security(x) + " "; });
 						else
-							parts.ForEach(x => { res += x == parts.Last() ? '\"' + x + '\"' : '\"' + x + "\", "; });
+							res = '\"' + string.Join("\", \"", parts) + '\"';
 						return res;
 					}
 			return values[0];

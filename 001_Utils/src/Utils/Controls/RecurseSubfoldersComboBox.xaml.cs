@@ -119,7 +119,7 @@ namespace Utils.Controls
 		/// The setter combines handlers rather than replacing them, so assigning twice subscribes
 		/// both.
 		/// </summary>
-		public RoutedEventHandler ValueChanged { get => (RoutedEventHandler)GetValue(ValueChangedProperty); set { if(ValueChanged == null) SetValue(ValueChangedProperty, value); else { ValueChanged += value; SetValue(ValueChangedProperty, ValueChanged); } } }
+		public RoutedEventHandler ValueChanged { get => (RoutedEventHandler)GetValue(ValueChangedProperty); set { if(ValueChanged == null) SetValue(ValueChangedProperty, value); else SetValue(ValueChangedProperty, ValueChanged + value); } }
 		public static readonly DependencyProperty ValueChangedProperty = DependencyProperty.Register(nameof(ValueChanged), typeof(RoutedEventHandler), typeof(RecurseSubfoldersComboBox), new PropertyMetadata());
 
 		bool ok;

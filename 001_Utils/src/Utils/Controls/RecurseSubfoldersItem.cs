@@ -24,9 +24,7 @@ namespace Utils.Controls
 					if (!parts.IsNullOrEmpty())
 					{
 						v += "; Exclude=";
-						// A closing quote with no comma goes after an entry equal to the last
-						// mask, so a duplicate of the last mask ends its own entry too.
-						parts.ForEach(s => v += "\"" + s + (s == parts.Last() ? "\"" : "\", "));
+						v += "\"" + string.Join("\", \"", parts) + "\"";
 					}
 				}
 				return v;
@@ -52,7 +50,7 @@ namespace Utils.Controls
 			// The old key is removed before writing, so masks left over from an earlier, longer
 			// list are not kept.
 			ini.RemoveEntry(Section, en_SubfolderExcludeMasks);
-			var parts = SubfolderExcludeMasks.Split('\n').Select(p => p.Trim()).Where(p => !p.IsNullOrEmpty()).ToList();
+			var parts = (SubfolderExcludeMasks ?? "").Split('\n').Select(p => p.Trim()).Where(p => !p.IsNullOrEmpty()).ToList();
 			if (!parts.IsNullOrEmpty())
 				ini.SetStringList(Section, en_SubfolderExcludeMasks, parts);
 			else
@@ -73,6 +71,7 @@ namespace Utils.Controls
 			{
 				this.RecurseSubfolders = src.RecurseSubfolders;
 				this.SubfolderExcludeMasks = src.SubfolderExcludeMasks;
+				this.DefaultValue = src.DefaultValue;
 				this.en_SubfolderExcludeMasks = src.en_SubfolderExcludeMasks;
 			}
 		}

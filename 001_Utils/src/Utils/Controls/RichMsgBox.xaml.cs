@@ -193,8 +193,9 @@ namespace Utils.Controls {
                 SizeToContent = SizeToContent.WidthAndHeight;
             }
 
-            // Centring uses ActualWidth and ActualHeight, so it relies on the sizes set above
-            // having been applied by this point.
+            // Centring uses ActualWidth and ActualHeight, so the sizes set above are laid out
+            // first.
+            UpdateLayout();
             Left = (SystemParameters.FullPrimaryScreenWidth - this.ActualWidth) / 2;
             Top = (SystemParameters.FullPrimaryScreenHeight - this.ActualHeight) / 2;
         }

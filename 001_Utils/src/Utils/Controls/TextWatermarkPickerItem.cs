@@ -128,10 +128,9 @@ namespace Utils.Controls
 				// Brushes are shared with the source, not copied.
 				this.TextColor = src.TextColor;
 				this.BackgroundColor = src.BackgroundColor;
-				// DefaultWatermark must already exist on this item, because it is assigned into.
-				// The watermark object from Init is not copied, so a clone needs Init before it
-				// can be saved.
-				this.DefaultWatermark.Assign(src.DefaultWatermark);
+				// The default is copied. The watermark object from Init is not, so a clone needs
+				// Init before it can be saved.
+				this.DefaultWatermark = src.DefaultWatermark?.Clone();
 			}
 		}
 	}

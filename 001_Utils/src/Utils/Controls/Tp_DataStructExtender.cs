@@ -22,9 +22,7 @@ namespace Utils.Controls
 					l.Add(new Tuple<string, int>(d.Value, d.Key));
 
 			// Negative keys sort before everything by absolute value (-1, then -2, ...);
-			// non-negative keys sort by their display text. Mixing one negative with one
-			// non-negative also compares by absolute value, so the comparer is only consistent
-			// when negatives are kept small.
+			// non-negative keys sort by their display text.
 			l = l.OrderBy(x => x, new EnumCompare()).ToList();
 
 			// Inserts a single "---" entry (key -666) at the first boundary where a negative-key
@@ -49,8 +47,10 @@ namespace Utils.Controls
 		{
 			public int Compare(Tuple<string, int> a, Tuple<string, int> b)
 			{
-				if(a.Item2 < 0 || b.Item2 < 0)
+				if(a.Item2 < 0 && b.Item2 < 0)
 					return Math.Abs(a.Item2) - Math.Abs(b.Item2);
+				if(a.Item2 < 0 || b.Item2 < 0)
+					return a.Item2 < 0 ? -1 : 1;
 
 				return a.Item1.CompareTo(b.Item1);
 			}

@@ -25,7 +25,7 @@ namespace Utils.Controls
 
         /// <summary>
         /// Defaults below are used until a binding or caller sets a value; the watermark starts
-        /// with empty text, 12 size in Point_100i units, black on white, in the foreground.
+        /// with empty text, 12 size in Point_72i units, black on white, in the foreground.
         /// </summary>
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text", typeof(string), typeof(WatermarkPickerComboBox), new UIPropertyMetadata(""));
@@ -37,7 +37,7 @@ namespace Utils.Controls
             DependencyProperty.Register("Size", typeof(int), typeof(WatermarkPickerComboBox), new UIPropertyMetadata(12));
 
         public static readonly DependencyProperty SizeUnitProperty =
-            DependencyProperty.Register("SizeUnit", typeof(Measurement.Unit), typeof(WatermarkPickerComboBox), new UIPropertyMetadata(Unit.Point_100i));
+            DependencyProperty.Register("SizeUnit", typeof(Measurement.Unit), typeof(WatermarkPickerComboBox), new UIPropertyMetadata(Unit.Point_72i));
 
         public static readonly DependencyProperty BoldProperty =
             DependencyProperty.Register("Bold", typeof(bool), typeof(WatermarkPickerComboBox), new UIPropertyMetadata(false));
@@ -362,6 +362,8 @@ namespace Utils.Controls
             // reads them back on OK; without this a cancelled edit would show up again next time.
             OffsetX_spn.Value = (decimal)OffsetX;
             OffsetY_spn.Value = (decimal)OffsetY;
+            SizeUnit_cbx.SelectedValue = SizeUnit;
+            Unit_cbx.SelectedValue = Unit;
             RotationAngle_spn.Value = RotationAngle;
         }
         /// <summary>

@@ -138,10 +138,10 @@ namespace Printer.Writers
             if (info.GetPath(out entries) is var result && result != null)
             {
                 int candidate;
-                // The scan stops at the first candidate in 1..Count that some entry already uses;
-                // if none is used it ends at Count + 1.
+                // The scan stops at the first candidate in 1..Count that no entry uses; if all are
+                // used it ends at Count + 1.
                 for (candidate = 1; candidate <= entries.Count; candidate += 1)
-                    if (entries.Any(e => e.RefAttribute == candidate)) break;
+                    if (!entries.Any(e => e.RefAttribute == candidate)) break;
 
                 // The result is never below 6: a stop at 2, or an empty list giving 1, both become
                 // 6.
