@@ -284,6 +284,7 @@ namespace Utils.Controls
 			base.Assign(rhs);
 			if (rhs is SelfModifyingListTextItem src)
 			{
+				DefaultValue = src.DefaultValue;
 				OnFillList = src.OnFillList;
 				OnItemSelected = src.OnItemSelected;
 				OnSave = src.OnSave;
