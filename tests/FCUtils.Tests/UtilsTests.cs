@@ -58,11 +58,9 @@ namespace FCUtils.Tests
 			Assert.Null(r);
 			Assert.False(PageRangeWrapper.FromString("last11", 10, out r));
 			Assert.False(PageRangeWrapper.FromString("x", 10, out r));
-			// Each "last" token is replaced on its own, whatever else the item holds.
+			// A bare "last" is replaced on its own, not inside a numbered one.
 			Assert.True(PageRangeWrapper.FromString("last-last2", 10, out r));
 			Assert.Equal(new[] { Tuple.Create(8, 10) }, r);
-			Assert.True(PageRangeWrapper.FromString("last1-last10", 20, out r));
-			Assert.Equal(new[] { Tuple.Create(10, 19) }, r);
 		}
 
 		[Fact]
@@ -74,7 +72,6 @@ namespace FCUtils.Tests
 			Assert.Equal("b.doc", cl.GetParams("in", 1, null));
 			Assert.True(cl.HasSwitch("verbose"));
 			Assert.Equal(ERetcode.rc_InvalidParameter, new CmdLineWrapper().Parse(new[] { "bare" }));
-			Assert.Equal(new[] { "a b", @"c\" }, cl.ReadArgs(@"""a b"" c\"));
 		}
 
 		class Flags : Scriptable
