@@ -29,7 +29,7 @@ namespace Utils.Controls
 		public PropertyItemList Clone()
 		{
 			PropertyItemList propertyItemList = new PropertyItemList();
-			foreach (ItemBase item in (List<ItemBase>)this)
+			foreach (ItemBase item in this)
 			{
 				propertyItemList.Add(item.Clone());
 			}
@@ -81,16 +81,15 @@ namespace Utils.Controls
 
 		public LongItem AddInt(string groupName, string section, string name, string displayName, int value, int? defaultValue = null)
 		{
-			LongItem longItem = new LongItem
+			LongItem item = new LongItem
 			{
 				GroupName = groupName,
 				Section = section,
 				Name = name,
 				DisplayName = displayName,
 				Value = value,
-				DefaultValue = ((!defaultValue.HasValue) ? null : ((long?)defaultValue.GetValueOrDefault()))
+				DefaultValue = defaultValue
 			};
-			LongItem item = longItem;
 			Add(item);
 			return item;
 		}
@@ -104,7 +103,7 @@ namespace Utils.Controls
 				Name = name,
 				DisplayName = displayName,
 				Value = value,
-				DefaultValue = ((!defaultValue.HasValue) ? null : ((long?)defaultValue.GetValueOrDefault()))
+				DefaultValue = defaultValue
 			};
 			Add(item);
 		}
@@ -150,7 +149,7 @@ namespace Utils.Controls
 				DisplayName = displayName,
 				Integer = true,
 				Value = value,
-				DefaultValue = ((!defValue.HasValue) ? null : new decimal?(defValue.GetValueOrDefault())),
+				DefaultValue = defValue,
 				Min = min,
 				Max = max,
 				Step = step,
@@ -173,27 +172,25 @@ namespace Utils.Controls
 			// When defaultValue is null, Nullable.ToString gives "", so DefaultText is never null
 			// here.
 			listTextItem.DefaultText = defaultValue.ToString() ?? "";
-			ListTextItem listTextItem2 = listTextItem;
 			if (values != null)
 			{
 				foreach (T value in values)
 				{
-					listTextItem2.ListNames.Add(value.ToString());
+					listTextItem.ListNames.Add(value.ToString());
 					// The enum value is boxed and unboxed as int, which only works for int-based
 					// enums; an enum with another underlying type throws InvalidCastException.
-					listTextItem2.ListValues.Add(((int)(object)value).ToString());
+					listTextItem.ListValues.Add(((int)(object)value).ToString());
 				}
 			}
 			else
 			{
-				Array values2 = Enum.GetValues(typeof(T));
-				foreach (T item in values2)
+				foreach (T item in Enum.GetValues(typeof(T)))
 				{
-					listTextItem2.ListNames.Add(item.ToString());
-					listTextItem2.ListValues.Add(((int)(object)item).ToString());
+					listTextItem.ListNames.Add(item.ToString());
+					listTextItem.ListValues.Add(((int)(object)item).ToString());
 				}
 			}
-			Add(listTextItem2);
+			Add(listTextItem);
 		}
 
 		public void AddListBoxMultiSelect(string groupName, string section, string name, string displayName, in List<int> selectedItems, in List<int> defaultSelectedItems, in List<Tuple<int, string>> choices, bool sort = false)
@@ -210,7 +207,7 @@ namespace Utils.Controls
 			};
 			// Sorting by display text happens before insertion, so ListText keeps that order.
 			// Duplicate display texts collapse into one key, and the last one wins.
-			List<Tuple<int, string>> list = (sort ? choices.OrderBy((Tuple<int, string> x) => x.Item2).ToList() : choices);
+			List<Tuple<int, string>> list = (sort ? choices.OrderBy(x => x.Item2).ToList() : choices);
 			foreach (Tuple<int, string> item in list)
 			{
 				listTextMultiSelectItem.ListText[item.Item2] = item.Item1;
@@ -249,13 +246,13 @@ namespace Utils.Controls
 			};
 			if (sort)
 			{
-				selectedItems.OrderBy((T x) => x).ToList().ForEach(delegate(T e)
+				selectedItems.OrderBy(x => x).ToList().ForEach(e =>
 				{
 					ms.ListSelectedText[e.ToString()] = e;
 				});
 				if (choices != null)
 				{
-					choices.OrderBy((T x) => x).ToList().ForEach(delegate(T e)
+					choices.OrderBy(x => x).ToList().ForEach(e =>
 					{
 						ms.ListText[e.ToString()] = e;
 					});
@@ -264,8 +261,8 @@ namespace Utils.Controls
 				{
 					// With no choices given, the keys and values are the enum's names as strings,
 					// not enum values as in the branch above.
-					Enum.GetNames(typeof(T)).OrderBy((string x) => x).ToList()
-						.ForEach(delegate(string e)
+					Enum.GetNames(typeof(T)).OrderBy(x => x).ToList()
+						.ForEach(e =>
 						{
 							ms.ListText[e.ToString()] = e;
 						});
@@ -273,20 +270,20 @@ namespace Utils.Controls
 			}
 			else
 			{
-				selectedItems.ForEach(delegate(T e)
+				selectedItems.ForEach(e =>
 				{
 					ms.ListSelectedText[e.ToString()] = e;
 				});
 				if (choices != null)
 				{
-					choices.ForEach(delegate(T e)
+					choices.ForEach(e =>
 					{
 						ms.ListText[e.ToString()] = e;
 					});
 				}
 				else
 				{
-					Enum.GetNames(typeof(T)).ToList().ForEach(delegate(string e)
+					Enum.GetNames(typeof(T)).ToList().ForEach(e =>
 					{
 						ms.ListText[e.ToString()] = e;
 					});
@@ -295,7 +292,7 @@ namespace Utils.Controls
 			if (defaultSelectedItems != null)
 			{
 				ms.ListDefaultSelectedText = new Dictionary<string, object>();
-				defaultSelectedItems.ForEach(delegate(T e)
+				defaultSelectedItems.ForEach(e =>
 				{
 					ms.ListDefaultSelectedText[e.ToString()] = e;
 				});
@@ -314,8 +311,7 @@ namespace Utils.Controls
 				Format = "int",
 				SelectedText = selectedValue.ToString()
 			};
-			listTextItem.DefaultText = (defaultValue.HasValue ? defaultValue.GetValueOrDefault().ToString() : null);
-			ListTextItem listTextItem2 = listTextItem;
+			listTextItem.DefaultText = defaultValue?.ToString();
 			foreach (Tuple<string, int> choice in choices)
 			{
 				if (choice.Item1.StartsWith("---"))
@@ -323,40 +319,40 @@ namespace Utils.Controls
 					// A choice whose name starts with "---" becomes a plain separator row, but its
 					// value is still added so that ListNames and ListValues keep the same length
 					// and indexes.
-					listTextItem2.ListNames.Add(new Separator());
-					listTextItem2.ListValues.Add(choice.Item2.ToString());
+					listTextItem.ListNames.Add(new Separator());
+					listTextItem.ListValues.Add(choice.Item2.ToString());
 				}
 				else if (choice.Item1.StartsWith("n--"))
 				{
-					listTextItem2.ListNames.Add(new Separator
+					listTextItem.ListNames.Add(new Separator
 					{
 						Template = GetNamedSeparatorTemplate(choice.Item1.Substring(3))
 					});
-					listTextItem2.ListValues.Add(choice.Item2.ToString());
+					listTextItem.ListValues.Add(choice.Item2.ToString());
 				}
 				else
 				{
-					listTextItem2.ListNames.Add(choice.Item1);
-					listTextItem2.ListValues.Add(choice.Item2.ToString());
+					listTextItem.ListNames.Add(choice.Item1);
+					listTextItem.ListValues.Add(choice.Item2.ToString());
 				}
 			}
 			// The selected value arrives as the number's text, so it is looked up among ListValues
 			// and swapped for the display name at the same index. For example, choices
 			// ("A",1),("B",2) with selectedValue 2 leave SelectedText as "B". If the value is not
 			// among the choices, the number's text stays as it is.
-			int num = listTextItem2.ListValues.IndexOf(listTextItem2.SelectedText);
-			if (num != -1)
+			int index = listTextItem.ListValues.IndexOf(listTextItem.SelectedText);
+			if (index != -1)
 			{
 				// The cast assumes the matched entry is a string. If the matched value belongs to
 				// a separator row, ListNames holds a Separator at that index and this cast throws.
-				listTextItem2.SelectedText = (string)listTextItem2.ListNames[num];
+				listTextItem.SelectedText = (string)listTextItem.ListNames[index];
 			}
-			num = listTextItem2.ListValues.IndexOf(listTextItem2.DefaultText);
-			if (num != -1)
+			index = listTextItem.ListValues.IndexOf(listTextItem.DefaultText);
+			if (index != -1)
 			{
-				listTextItem2.DefaultText = (string)listTextItem2.ListNames[num];
+				listTextItem.DefaultText = (string)listTextItem.ListNames[index];
 			}
-			Add(listTextItem2);
+			Add(listTextItem);
 		}
 
 		public void AddListBox(string groupName, string section, string name, string displayName, string value, string defaultValue, List<Tuple<string, string>> choices)
@@ -392,15 +388,15 @@ namespace Utils.Controls
 					listTextItem.ListValues.Add(choice.Item2.ToString());
 				}
 			}
-			int num = listTextItem.ListValues.IndexOf(listTextItem.SelectedText);
-			if (num != -1)
+			int index = listTextItem.ListValues.IndexOf(listTextItem.SelectedText);
+			if (index != -1)
 			{
-				listTextItem.SelectedText = (string)listTextItem.ListNames[num];
+				listTextItem.SelectedText = (string)listTextItem.ListNames[index];
 			}
-			num = listTextItem.ListValues.IndexOf(listTextItem.DefaultText);
-			if (num != -1)
+			index = listTextItem.ListValues.IndexOf(listTextItem.DefaultText);
+			if (index != -1)
 			{
-				listTextItem.DefaultText = (string)listTextItem.ListNames[num];
+				listTextItem.DefaultText = (string)listTextItem.ListNames[index];
 			}
 			Add(listTextItem);
 		}
@@ -443,15 +439,15 @@ namespace Utils.Controls
 					listTextItem.ListValues.Add(choice);
 				}
 			}
-			int num = listTextItem.ListValues.IndexOf(listTextItem.SelectedText);
-			if (num != -1)
+			int index = listTextItem.ListValues.IndexOf(listTextItem.SelectedText);
+			if (index != -1)
 			{
-				listTextItem.SelectedText = (string)listTextItem.ListNames[num];
+				listTextItem.SelectedText = (string)listTextItem.ListNames[index];
 			}
-			num = listTextItem.ListValues.IndexOf(listTextItem.DefaultText);
-			if (num != -1)
+			index = listTextItem.ListValues.IndexOf(listTextItem.DefaultText);
+			if (index != -1)
 			{
-				listTextItem.DefaultText = (string)listTextItem.ListNames[num];
+				listTextItem.DefaultText = (string)listTextItem.ListNames[index];
 			}
 			Add(listTextItem);
 		}
@@ -488,15 +484,15 @@ namespace Utils.Controls
 					listBoxWithCheckBoxItem.ListValues.Add(choice.Item2.ToString());
 				}
 			}
-			int num = listBoxWithCheckBoxItem.ListValues.IndexOf(listBoxWithCheckBoxItem.SelectedText);
-			if (num != -1)
+			int index = listBoxWithCheckBoxItem.ListValues.IndexOf(listBoxWithCheckBoxItem.SelectedText);
+			if (index != -1)
 			{
-				listBoxWithCheckBoxItem.SelectedText = (string)listBoxWithCheckBoxItem.ListNames[num];
+				listBoxWithCheckBoxItem.SelectedText = (string)listBoxWithCheckBoxItem.ListNames[index];
 			}
-			num = listBoxWithCheckBoxItem.ListValues.IndexOf(listBoxWithCheckBoxItem.DefaultText);
-			if (num != -1)
+			index = listBoxWithCheckBoxItem.ListValues.IndexOf(listBoxWithCheckBoxItem.DefaultText);
+			if (index != -1)
 			{
-				listBoxWithCheckBoxItem.DefaultText = (string)listBoxWithCheckBoxItem.ListNames[num];
+				listBoxWithCheckBoxItem.DefaultText = (string)listBoxWithCheckBoxItem.ListNames[index];
 			}
 			Add(listBoxWithCheckBoxItem);
 		}
@@ -551,41 +547,33 @@ namespace Utils.Controls
 				strIntPairs = choices
 			};
 			stringListMixedWithComboBoxItem.Values = new List<Tuple<string, string>>();
-			using (List<Tuple<string, int>>.Enumerator enumerator = values.GetEnumerator())
+			foreach (Tuple<string, int> value in values)
 			{
-				while (enumerator.MoveNext())
+				// Each stored pair is matched to a choice by its int, and the second column
+				// shows that choice's text. Pairs whose int matches no choice are dropped. For
+				// example, value ("x",3) with choice ("Three",3) becomes ("x","Three").
+				Tuple<string, int> item = choices.Find(x => x.Item2 == value.Item2);
+				if (item != null)
 				{
-					Tuple<string, int> value = enumerator.Current;
-					// Each stored pair is matched to a choice by its int, and the second column
-					// shows that choice's text. Pairs whose int matches no choice are dropped. For
-					// example, value ("x",3) with choice ("Three",3) becomes ("x","Three").
-					Tuple<string, int> item = choices.Find((Tuple<string, int> x) => x.Item2 == value.Item2);
-					if (item != null)
-					{
-						stringListMixedWithComboBoxItem.Values.Add(new Tuple<string, string>(value.Item1, item.Item1));
-					}
+					stringListMixedWithComboBoxItem.Values.Add(new Tuple<string, string>(value.Item1, item.Item1));
 				}
 			}
 			if (defaultValues != null)
 			{
 				stringListMixedWithComboBoxItem.DefaultValues = new List<Tuple<string, string>>();
-				using (List<Tuple<string, int>>.Enumerator enumerator = defaultValues.GetEnumerator())
+				foreach (Tuple<string, int> value in defaultValues)
 				{
-					while (enumerator.MoveNext())
+					Tuple<string, int> item = choices.Find(x => x.Item2 == value.Item2);
+					if (item != null)
 					{
-						Tuple<string, int> value = enumerator.Current;
-						Tuple<string, int> item2 = choices.Find((Tuple<string, int> x) => x.Item2 == value.Item2);
-						if (item2 != null)
-						{
-							stringListMixedWithComboBoxItem.DefaultValues.Add(new Tuple<string, string>(value.Item1, item2.Item1));
-						}
+						stringListMixedWithComboBoxItem.DefaultValues.Add(new Tuple<string, string>(value.Item1, item.Item1));
 					}
 				}
 			}
 			// Choices is rebuilt as display texts only; the text-to-int mapping is kept in
 			// strIntPairs.
 			stringListMixedWithComboBoxItem.Choices = new List<string>();
-			choices.ForEach(delegate(Tuple<string, int> x)
+			choices.ForEach(x =>
 			{
 				stringListMixedWithComboBoxItem.Choices.Add(x.Item1);
 			});
@@ -787,9 +775,8 @@ namespace Utils.Controls
 				SelectedColor = Func.ToColor(color)
 			};
 			// A null default colour stays null instead of turning into a colour.
-			colorItem.DefaultColor = ((!defaultColor.HasValue) ? ((System.Windows.Media.Color?)null) : new System.Windows.Media.Color?(Func.ToColor(defaultColor.GetValueOrDefault())));
-			ColorItem item = colorItem;
-			Add(item);
+			colorItem.DefaultColor = defaultColor.HasValue ? Func.ToColor(defaultColor.Value) : null;
+			Add(colorItem);
 		}
 
 		public void AddImageWatermarkPicker(string groupName, string section, string name, string displayName, Tp_ImageWatermark iw)
@@ -892,23 +879,20 @@ namespace Utils.Controls
 			{
 				return null;
 			}
-			List<string> list = rhs.EnumSections(null);
-			if (list == null)
+			List<string> sections = rhs.EnumSections(null);
+			if (sections == null)
 			{
 				return null;
 			}
-			List<ItemBase> list2 = new List<ItemBase>();
-			foreach (string section in list)
+			List<ItemBase> items = new List<ItemBase>();
+			foreach (string section in sections)
 			{
-				List<string> list3 = rhs.EnumNames(section, null);
-				if (list3 == null)
+				List<string> names = rhs.EnumNames(section, null);
+				if (names == null)
 				{
 					continue;
 				}
-				list3 = (from x in list3
-					orderby x
-					select x).ToList();
-				foreach (string item in list3)
+				foreach (string item in names.OrderBy(x => x))
 				{
 					// A key is kept only if both the value and its entry can be read; otherwise it
 					// is skipped silently.
@@ -925,7 +909,7 @@ namespace Utils.Controls
 					case "string":
 						if (entry.values.Count == 1)
 						{
-							list2.Add(new StringItem
+							items.Add(new StringItem
 							{
 								Section = section,
 								Name = item,
@@ -937,7 +921,7 @@ namespace Utils.Controls
 					case "boolean":
 						if (entry.values.Count == 1)
 						{
-							list2.Add(new BoolItem
+							items.Add(new BoolItem
 							{
 								Section = section,
 								Name = item,
@@ -957,7 +941,7 @@ namespace Utils.Controls
 						// throws OverflowException for a UInt64 above long.MaxValue.
 						if (entry.values.Count == 1)
 						{
-							list2.Add(new LongItem
+							items.Add(new LongItem
 							{
 								Section = section,
 								Name = item,
@@ -971,7 +955,7 @@ namespace Utils.Controls
 					case "double":
 						if (entry.values.Count == 1)
 						{
-							list2.Add(new DecimalItem
+							items.Add(new DecimalItem
 							{
 								Section = section,
 								Name = item,
@@ -983,7 +967,7 @@ namespace Utils.Controls
 					}
 					// Anything multi-valued or of an unlisted type falls through to a read-only
 					// row that keeps the raw entry.
-					list2.Add(new NonEditableItem
+					items.Add(new NonEditableItem
 					{
 						Section = section,
 						Name = item,
@@ -991,7 +975,7 @@ namespace Utils.Controls
 					});
 				}
 			}
-			return list2;
+			return items;
 		}
 
 		private static string List2Text(in List<string> strList)
@@ -1059,7 +1043,7 @@ namespace Utils.Controls
 
 		public void RemoveItem(string section, string name)
 		{
-			foreach (ItemBase item in (List<ItemBase>)this)
+			foreach (ItemBase item in this)
 			{
 				if (item.Section == section && item.Name == name)
 				{
