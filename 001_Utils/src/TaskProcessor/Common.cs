@@ -41,14 +41,14 @@ namespace TaskProcessor
 		/// Private window messages sit at fixed offsets above WM_USER. Sender and receiver share
 		/// these numbers, so keep the offsets unique and stable.
 		/// </summary>
-		public const int WM_NOTIFY_OWNER_IAMREADY = (int)MagickInternalNativeMethods.WinWM.WM_USER + 100;
-		public const int WM_NOTIFY_OWNER_IAMCLOSING = (int)MagickInternalNativeMethods.WinWM.WM_USER + 101;
-		public const int WM_HOW_ARE_YOU = (int)MagickInternalNativeMethods.WinWM.WM_USER + 102;
+		public const int WM_NOTIFY_OWNER_IAMREADY = NativeMethods.WM_USER + 100;
+		public const int WM_NOTIFY_OWNER_IAMCLOSING = NativeMethods.WM_USER + 101;
+		public const int WM_HOW_ARE_YOU = NativeMethods.WM_USER + 102;
 		/// <summary>
 		/// Offset 103 follows 100 to 102; a new message should take an unused offset rather than
 		/// reuse one.
 		/// </summary>
-		public const int WM_RELEASE_ALL = (int)MagickInternalNativeMethods.WinWM.WM_USER + 103; 
+		public const int WM_RELEASE_ALL = NativeMethods.WM_USER + 103; 
 
 		//Service names:
 		public const string sn_Query = "Query";

@@ -11,14 +11,15 @@ namespace Utils
 		public enum WorkerMsg
 		{
 			WM_COPYDATA = 0x4A,
-			MSG_I_AM_HERE = 0x400 + 100,
-			MSG_CLOSE_ME = 0x400 + 101,
-			MSG_ARE_U_THERE = 0x400 + 102,
-			MSG_CLOSE_YOUR_SELF = 0x400 + 103,
-			MSG_DRAG_URLS = 0x400 + 104,
+			MSG_I_AM_HERE = WM_USER + 100,
+			MSG_CLOSE_ME = WM_USER + 101,
+			MSG_ARE_U_THERE = WM_USER + 102,
+			MSG_CLOSE_YOUR_SELF = WM_USER + 103,
+			MSG_DRAG_URLS = WM_USER + 104,
 		}
 
 		#region windows and messages
+		public const int WM_USER = 0x0400;
 		public const int WM_COPYDATA = 0x4A;
 		public const int WM_CLOSE = 0x10;
 		public const int SW_RESTORE = 9;
@@ -363,10 +364,5 @@ namespace Utils
 		[DllImport("winspool.drv", SetLastError = true)]
 		public static extern bool EndDocPrinter(IntPtr hPrinter);
 		#endregion
-	}
-
-	public static class MagickInternalNativeMethods
-	{
-		public enum WinWM { WM_USER = 0x0400 }
 	}
 }
