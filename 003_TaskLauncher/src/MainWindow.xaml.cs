@@ -33,10 +33,10 @@ namespace TaskLauncher
         private bool dbgCallback = false;
         private bool dbgDumpScript = false;
 
-        private const int WM_TL_READY = 1124;
-        private const int WM_TL_OFF = 1125;
-        private const int WM_TL_GET_BUILD = 1126;
-        private const int WM_TL_QUIT = 1127;
+        private const int WM_TL_READY = NativeMethods.WM_USER + 100;
+        private const int WM_TL_OFF = NativeMethods.WM_USER + 101;
+        private const int WM_TL_GET_BUILD = NativeMethods.WM_USER + 102;
+        private const int WM_TL_QUIT = NativeMethods.WM_USER + 103;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -495,7 +495,7 @@ namespace TaskLauncher
                     con.Error($"Init-TP failed: {Func.GetErrorCodeString(rc)}\n{emsg}\n");
                 }
                 // Reading Cfw creates the conversion wrapper now and not during the first command.
-                var dummy = Cfw;
+                _ = Cfw;
                 return rc == ERetcode.rc_Ok;
             }
             return true;
@@ -1019,11 +1019,11 @@ namespace TaskLauncher
 
         private ERetcode ConvertFile(IniFile ini, ref string result, ref string errorDetails)
         {
-            var dummy = new List<string>();
-            ERetcode rc = ConvertFile(ini, dummy, ref errorDetails, out var dummy1);
+            var outFiles = new List<string>();
+            ERetcode rc = ConvertFile(ini, outFiles, ref errorDetails, out _);
             if (rc == ERetcode.rc_Ok)
             {
-                result = GetOutFilesAsString_IfSuccess(dummy);
+                result = GetOutFilesAsString_IfSuccess(outFiles);
             }
 
             return rc;
@@ -1065,7 +1065,7 @@ namespace TaskLauncher
         }
         public bool CanConvert(FileType src, FileType dst)
         {
-            return Cfw.CanConvert(src, dst, out var dummy);
+            return Cfw.CanConvert(src, dst, out _);
         }
         /// <summary>
         /// Reads DstFormat_0, DstFormat_1, ... until a missing or unknown entry. Writes one
@@ -1740,11 +1740,11 @@ namespace TaskLauncher
         }
         private ERetcode AddWatermark(IniFile ini, ref string result, ref string errorDetails)
         {
-            var dummy1 = new List<string>();
-            ERetcode rc = AddWatermark(ini, ini, dummy1, ref errorDetails);
+            var outFiles = new List<string>();
+            ERetcode rc = AddWatermark(ini, ini, outFiles, ref errorDetails);
             if (rc == ERetcode.rc_Ok)
             {
-                result = GetOutFilesAsString_IfSuccess(dummy1);
+                result = GetOutFilesAsString_IfSuccess(outFiles);
             }
             return rc;
         }
@@ -2025,32 +2025,32 @@ namespace TaskLauncher
                 {
                     workFolder = Func.GetUniqueFolder(tempFolderPath, "fin");
                     string s = "";
-                    IniFile ini2 = new IniFile();
-                    ini2.SetString("Query", "Verb", "ConvertFile");
-                    ini2.SetString("Query", "OutFolder", workFolder);
-                    Func.SetFileType(ini2, "Query", "OutFormat", fileInfo, FileType.Pdf);
-                    ini2.SetInt("Query", "ExistingFileActions", 0);
+                    IniFile pdfQuery = new IniFile();
+                    pdfQuery.SetString("Query", "Verb", "ConvertFile");
+                    pdfQuery.SetString("Query", "OutFolder", workFolder);
+                    Func.SetFileType(pdfQuery, "Query", "OutFormat", fileInfo, FileType.Pdf);
+                    pdfQuery.SetInt("Query", "ExistingFileActions", 0);
 
-                    ini2.CopyEntryFrom(ini, "Query", "SrcPwd");
-                    ini2.SetString("Query", "Filepath", path);
-                    ini2.SetInt("Query", "RasterizationResolution", 54);
-                    ini2.SetBool("Query", "ExtractNestedArchives", false);
-                    ini2.SetBool("Query", "ExtractAttachments", false);
+                    pdfQuery.CopyEntryFrom(ini, "Query", "SrcPwd");
+                    pdfQuery.SetString("Query", "Filepath", path);
+                    pdfQuery.SetInt("Query", "RasterizationResolution", 54);
+                    pdfQuery.SetBool("Query", "ExtractNestedArchives", false);
+                    pdfQuery.SetBool("Query", "ExtractAttachments", false);
 
-                    List<string> children1 = new List<string>();
-                    ERetcode rc = ConvertFile(ini2, children1, ref s, out var dummy);
+                    List<string> pdfFiles = new List<string>();
+                    ERetcode rc = ConvertFile(pdfQuery, pdfFiles, ref s, out _);
                     if (rc != ERetcode.rc_Ok)
                     {
                         Func.DeleteFolder(workFolder);
                         return rc;
                     }
 
-                    if (children1.IsNullOrEmpty())
+                    if (pdfFiles.IsNullOrEmpty())
                     {
                         Func.DeleteFolder(workFolder);
                         return ERetcode.rc_ItemNotFound;
                     }
-                    path = children1[0];
+                    path = pdfFiles[0];
                     fType = FileType.Pdf;
                 }
             }
@@ -2201,10 +2201,10 @@ namespace TaskLauncher
 
             con.Print($"Get metadata: {path}\n");
 
-            ERetcode rc1 = ERetcode.rc_Error;
+            ERetcode rc = ERetcode.rc_Error;
             try
             {
-                rc1 = tpImpl.GetDocInfo(ref ide);
+                rc = tpImpl.GetDocInfo(ref ide);
             }
             catch (Exception ex)
             {
@@ -2212,18 +2212,18 @@ namespace TaskLauncher
                 return ERetcode.rc_InternalError;
             }
 
-            if (rc1 == ERetcode.rc_Ok)
+            if (rc == ERetcode.rc_Ok)
             {
                 con.Ok($"Ok\n");
             }
             else
             {
-                con.Error($"Error: {Func.GetErrorCodeString(rc1)}\n");
+                con.Error($"Error: {Func.GetErrorCodeString(rc)}\n");
             }
 
             ForceRefreshUI();
 
-            return rc1;
+            return rc;
         }
         internal ERetcode GetFileMetadata(IniFile ini, out List<FileMetadataBase> result, ref string errorDetails)
         {
@@ -2244,12 +2244,12 @@ namespace TaskLauncher
         private ERetcode GetFileMetadata(IniFile ini, ref string result, ref string errorDetails)
         {
             bool expandBinaryDataTypes = ini.GetBool("Query", "ExpandBinaryToReadable");
-            ERetcode rc1 = GetFileMetadata(ini, out FCTaskProc.ITaskProc.GetInfo_DataExchange ide, ref errorDetails);
-            if (rc1 == ERetcode.rc_Ok)
+            ERetcode rc = GetFileMetadata(ini, out FCTaskProc.ITaskProc.GetInfo_DataExchange ide, ref errorDetails);
+            if (rc == ERetcode.rc_Ok)
             {
                 ini.Clear();
 
-                ini.SetInt("Result", "Retcode", (int)rc1);
+                ini.SetInt("Result", "Retcode", (int)rc);
                 if (ide.metadataList.IsNullOrEmpty())
                 {
                     ini.SetInt("Result", "Count", 0);
@@ -2298,7 +2298,7 @@ namespace TaskLauncher
                 }
                 result = ini.ToString();
             }
-            return rc1;
+            return rc;
         }
         /// <summary>
         /// Exact type checks, so a subclass of any of these maps to eUnknown.
@@ -3076,7 +3076,7 @@ namespace TaskLauncher
                         // duration.
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            RunJob(job, out string dummy);
+                            RunJob(job, out _);
                         }), DispatcherPriority.ContextIdle, null);
                     }
                     catch (Exception ex)
@@ -3696,7 +3696,7 @@ namespace TaskLauncher
                     // MacrosInfo is copied into every step so file-name macros resolve the same
                     // way in each one.
                     jobIni.Add(ini, "MacrosInfo");
-                    List<string> dummy = new List<string>();
+                    List<string> stepOutFiles = new List<string>();
                     foreach (var f in mainFiles)
                     {
                         jobIni.SetString("Query", "Filepath", f);
@@ -3724,7 +3724,7 @@ namespace TaskLauncher
                                     jobIni.Add(ini.Clone("OutFormat_"));
                                 }
                                 // Each input's extracted files are added to those of the inputs before.
-                                rc = ConvertFile(jobIni, dummy, ref errorDetails, out var stepExtracted);
+                                rc = ConvertFile(jobIni, stepOutFiles, ref errorDetails, out var stepExtracted);
                                 if (!stepExtracted.IsNullOrEmpty())
                                     (extractedFilesList ??= new List<Archive.Entry>()).AddRange(stepExtracted);
                                 break;
@@ -3736,7 +3736,7 @@ namespace TaskLauncher
                                 jobIni.Add(ini.Clone("OutFormat_"));
                                 // The outer ini is passed as jobIniFile, so the engine sees the
                                 // full original job and not just this step's section.
-                                rc = AddWatermark(jobIni, ini, dummy, ref errorDetails);
+                                rc = AddWatermark(jobIni, ini, stepOutFiles, ref errorDetails);
                                 break;
                             default:
                                 rc = ERetcode.rc_InvalidParameter;
@@ -3751,7 +3751,7 @@ namespace TaskLauncher
                     }
                     // Every output of this step, from every input, becomes an input of the next
                     // step. One file can fan out into many.
-                    mainFiles = dummy;
+                    mainFiles = stepOutFiles;
                     if (rc != ERetcode.rc_Ok)
                     {
                         break;
