@@ -1000,7 +1000,7 @@ namespace TaskLauncher
             Utils.ERetcode rc;
 			
 			List<string> outFiles;
-			rc = ConvertFileToFileTypeInOwnTempFolder(((ITaskProc.CDataExchange)pde).sFile, dstf, out outFiles, ini, ref tempFolders);
+			rc = ConvertFileToFileTypeInOwnTempFolder(pde.sFile, dstf, out outFiles, ini, ref tempFolders);
 			if (rc != Utils.ERetcode.rc_Ok)
 				return rc;
 
@@ -1017,14 +1017,14 @@ namespace TaskLauncher
 				foreach (var hid in hlpList)
 				{
 					pde.helperID = (ITaskProc.EHelperID)hid;
-					((ITaskProc.CDataExchange)pde).sFile = file;
+					pde.sFile = file;
 					log.ClearTPHelperLog();
 					rc = Tp_Print(ref pde);
 					log.AppendFromTPHelperLog(rc);
 					if (rc == Utils.ERetcode.rc_Ok)
 					{
 						// Stat records the converted output's path with the original file type.
-						stat.Add(new Tuple<string, Utils.FileType, int>(((ITaskProc.CDataExchange)pde).sFile, srcf, pde.nPrintedPages));
+						stat.Add(new Tuple<string, Utils.FileType, int>(pde.sFile, srcf, pde.nPrintedPages));
 						break;
 					}
 					else
@@ -1037,7 +1037,7 @@ namespace TaskLauncher
 				if (rc != Utils.ERetcode.rc_Ok)
 					break;
 			} // for files
-			((ITaskProc.CDataExchange)pde).sFile = filepath; // revert
+			pde.sFile = filepath; // revert
 			return rc;
 		}
 		// ConvertFileToFileTypeInOwnTempFolder
