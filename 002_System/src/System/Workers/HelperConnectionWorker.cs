@@ -29,7 +29,7 @@ namespace System.Workers
     /// Implements IDisposable, so owners should dispose it, for example with a using block, once
     /// the job run ends.
     /// </summary>
-    public class HelperConnectionWorker : System.IDisposable
+    public partial class HelperConnectionWorker : System.IDisposable
     {
         /// <summary>
         /// Runs once per AppDomain before the first instance or static member of the worker is
