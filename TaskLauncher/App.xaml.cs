@@ -11,7 +11,7 @@ namespace TaskLauncher
 	public partial class App : Application
 	{
 		/// <summary>Process start, MainWindow's constructor end and the ready message to the host.</summary>
-		public DateTime tm1 = Process.GetCurrentProcess().StartTime, tm2, tm3;
+		public DateTime startedTime = Process.GetCurrentProcess().StartTime, ctorExitTime, readySentTime;
 
 		protected override void OnStartup(StartupEventArgs e)
 		{

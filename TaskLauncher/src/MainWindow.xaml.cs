@@ -3013,7 +3013,7 @@ namespace TaskLauncher
 
             con = new WPFConsole(Console_txt, Cmd_cbx, RunCmd);
 
-            app.tm2 = DateTime.Now;
+            app.ctorExitTime = DateTime.Now;
         }
         /// <summary>
         /// Host mode is detected by having at least 2 arguments after the exe path. args[1] is the
@@ -3034,7 +3034,7 @@ namespace TaskLauncher
                 Int64.TryParse(args[1], out Int64 hwnd);
                 ownerHWND = new IntPtr(hwnd);
 
-                app.tm3 = DateTime.Now;
+                app.readySentTime = DateTime.Now;
 
                 NativeMethods.SendMessage(ownerHWND, WM_TL_READY, thisHWND, ownerHWND);
             }
@@ -3418,7 +3418,7 @@ namespace TaskLauncher
                     {
                         throw new Exception("TL.Can't create logfile\n" + serr);
                     }
-                    log.Trace("TL.Started=" + app.tm1.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.tm2.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.tm3.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+                    log.Trace("TL.Started=" + app.startedTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.ctorExitTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.readySentTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                     // Moves whatever the engine wrote while initializing into our log, and clears
                     // its log file.
                     log.AppendFromTPHelperLog(ERetcode.rc_Ok, "TL.TaskProc initialized! ");
@@ -3426,7 +3426,7 @@ namespace TaskLauncher
                 catch (Exception ex)
                 {
                     errorDetails += "\n" + stage + ": " + ex.ToString() + "\n";
-                    errorDetails += "TL.Started=" + app.tm1.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.tm2.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.tm3.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    errorDetails += "TL.Started=" + app.startedTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.ctor-exit=" + app.ctorExitTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\nTL.SendMsg=" + app.readySentTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     con.Error(errorDetails + "\n");
                     return ERetcode.rc_InternalError;
                 }
